@@ -1,0 +1,19 @@
+# make build   builds every part, the stand-ins and the tests
+# make test    builds, provisions a fresh directory server, and runs all tests under Mono
+# make run     builds and starts the program (the directory server is reused when running)
+RUNNER = $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+TESTS = $(wildcard tests/*.Tests/bin/Debug/net48/*.Tests.dll)
+
+.PHONY: build test run
+
+build:
+	dotnet build TelraLin.slnx -nologo -v q
+
+test: build
+	scripts/dc.sh fresh
+	scripts/with-env.sh mono $(RUNNER) $(wildcard tests/*.Tests/bin/Debug/net48/*.Tests.dll) -noshadow -parallel none
+
+run: build
+	scripts/dc.sh start
+	@test -f 007_TelraLin/bin/Debug/net48/TelraLin.exe || { echo "The program's start (007_TelraLin) is not there yet."; exit 1; }
+	scripts/with-env.sh mono 007_TelraLin/bin/Debug/net48/TelraLin.exe
