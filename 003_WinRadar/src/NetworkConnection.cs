@@ -34,6 +34,30 @@ namespace WinRadar
 			return _verifyConnection(mName, sName, dName, ref isConnect, parentForm, false);
 		}
 
+		/// <summary>
+		/// Runs a WQL query on a scope that VerifyConnection connected.
+		/// </summary>
+		public static ManagementObjectCollection Query(ManagementScope isConnect, string wql){
+			return new ManagementObjectSearcher(isConnect, new ObjectQuery(wql)).Get();
+		}
+
+		/// <summary>
+		/// Calls a method of a WMI object with the given arguments; an error or a nonzero
+		/// ReturnValue is shown under title and returns false.
+		/// </summary>
+		public static bool Invoke(ManagementObject mo, string method, object[] args, string title){
+			try{
+				object o = mo.InvokeMethod(method, args);
+				if(o == null || o.ToString() == "0")
+					return true;
+				MessageBox.Show(method + " failed with return code " + o.ToString() + ".", title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			catch(Exception ex){
+				MessageBox.Show(ex.Message, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			return false;
+		}
+
 		private bool _verifyConnection(string mName, string sName, string dName, ref ManagementScope isConnect, Form parentForm, bool quiet)
 		{
 		

@@ -261,9 +261,9 @@ namespace TelraLin.Views
             if(advView == false)
             {
                     // In the normal view the filter becomes
-                    // "(&(objectclass=*)(!showInAdvancedViewOnly=TRUE))", which hides objects
+                    // "(&(objectclass=*)(!(showInAdvancedViewOnly=TRUE)))", which hides objects
                     // marked as advanced-only.
-                    filter = "(&" + filter + "(!showInAdvancedViewOnly=TRUE))";
+                    filter = "(&" + filter + "(!(showInAdvancedViewOnly=TRUE)))";
             }
             ds.Filter = filter;
             // OneLevel returns only direct children, not the container itself and not deeper

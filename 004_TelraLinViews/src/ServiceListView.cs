@@ -26,6 +26,7 @@ namespace TelraLin.Views
         private System.Windows.Forms.Button tbStop = new Button();
 
         string ComputerName_;
+        ManagementScope scope_;
         string UserName_ = "exampledomain\\Administrator";
         string Password_ = "<password>";
         public string ComputerName
@@ -159,6 +160,7 @@ namespace TelraLin.Views
 
             // Builds a scope such as \\HOST\root\cimv2 from the configured computer name.
             System.Management.ManagementScope scope = new ManagementScope("\\\\" + ComputerName_ + "\\root\\cimv2", options);
+            scope_ = scope;
 
             /**
             * Connect to the machine.
@@ -259,7 +261,34 @@ namespace TelraLin.Views
 
         private void tbStart_Click(object sender, System.EventArgs e)
         {
-            return;
+            // Acts on the selected service through GO's scope, then reads its status again.
+            ListViewItem item = listView1.SelectedItems[0];
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope_, new ObjectQuery("Select * from WIN32_Service where DisplayName = '" + item.Text + "'"));
+            try
+            {
+                foreach (ManagementObject service in searcher.Get())
+                {
+                    if(sender != tbStart)
+                    {
+                        service.InvokeMethod("StopService", null);
+                    }
+                    if(sender != tbStop)
+                    {
+                        service.InvokeMethod("StartService", null);
+                    }
+                }
+                foreach (ManagementObject service in searcher.Get())
+                {
+                    item.SubItems[1].Text = (bool)service["Started"] ? "Started" : service["State"].ToString();
+                }
+            }
+            catch(Exception ex)
+            {
+                MessageBox.Show(this, "Cannot control the service for the following reason:\n" + 
+                        ex.Message, "Service Control Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            tbStart.Enabled = item.SubItems[1].Text == "Stopped";
+            tbRestart.Enabled = tbStop.Enabled = item.SubItems[1].Text == "Started";
         }
     }
 }
