@@ -34,6 +34,7 @@ namespace userlib
 		}
 		
 		private string Filename_;
+		private string TableName_;
 		public string Filename
 		{
 			set { Filename_ = value; }
@@ -235,6 +236,7 @@ namespace userlib
 			DialogResult r = f.ShowDialog();
 			if (r == DialogResult.OK)
 			{
+				this.TableName_ = f.TableName;
 				string cs = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + this.Filename_ + "; Persist Security Info=False";
 				OleDbConnection conn = new OleDbConnection(cs);
 				conn.Open();
@@ -288,20 +290,21 @@ namespace userlib
 			this.Close();
 		}
 		/// <summary>
-		/// Reads the selected column from a csv or txt source through the Jet text driver. That
-		/// driver takes a folder as Data Source and a file name as the table. Access filters, or
-		/// any error after its message, yield an empty list.
+		/// Reads the selected column through Jet: the text driver takes the folder as Data Source
+		/// and the file name as the table (txt as tab-delimited); an mdb gives the table chosen
+		/// in tableSelect. Any error after its message yields an empty list.
 		/// </summary>
 		public ArrayList ReturnUserList()
 		{
 			ArrayList rArray = new ArrayList();
-			if ((this.Filter_.IndexOf("csv")>-1) || (this.Filter_.IndexOf("txt")>-1))
+			if ((this.Filter_.IndexOf("csv")>-1) || (this.Filter_.IndexOf("txt")>-1) || (this.Filter_.IndexOf("mdb")>-1))
 			{
 				try
 				{
-					string loc = this.Filename_.Replace("users.csv","");
-					string filename = "users.csv";
-					OleDbConnection conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + loc + ";Extended Properties=Text;");
+					bool mdb = this.Filter_.IndexOf("mdb")>-1;
+					string loc = mdb ? this.Filename_ : Path.GetDirectoryName(this.Filename_);
+					string filename = "[" + (mdb ? this.TableName_ : Path.GetFileName(this.Filename_)).Replace("]","]]") + "]";
+					OleDbConnection conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + loc + (mdb ? ";" : ";Extended Properties=\"Text;" + (this.Filter_.IndexOf("txt")>-1 ? "FMT=TabDelimited;" : "") + "\";"));
 					// Doubling any ] keeps names with spaces or brackets a valid identifier. For
 					// example, a]b becomes [a]]b].
 					OleDbCommand cmd = new OleDbCommand("select [" + this.lstCols.SelectedItem.ToString().Replace("]","]]") + "] from " + filename,conn);

@@ -168,7 +168,7 @@ namespace System.DirectoryServices
 		/// </summary>
 		public void CommitChanges()
 		{
-			if(props == null) return;
+			if(props == null) props = new PropertyCollection();
 			ArrayList changed = props.Changed();
 			if(newClass != null)
 			{
