@@ -296,14 +296,15 @@ namespace TelraLin.Menus
 			private void LogOffUser_Click(object sender, System.EventArgs e)
 			{
 				LogoffUser LogOff = new LogoffUser();
+				LogOff.LogOffNowA(mainEntry.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.GetForm());
 			}
 
 			private string GetDomain()
 			{
-				// Joins every DC component of the distinguished name with dots, e.g.
-				// "CN=PC1,OU=Lab,DC=corp,DC=local" gives "CN=PC1,OU=Lab,corp.local"; only the part
-				// after the last non-DC component reads as a domain.
-				return mainEntry.Properties["distinguishedName"].Value.ToString().Replace(",DC=",".").Replace("DC=","");
+				// Joins the DC components of the distinguished name with dots, e.g.
+				// "CN=PC1,OU=Lab,DC=corp,DC=local" gives "corp.local".
+				string dn = mainEntry.Properties["distinguishedName"].Value.ToString();
+				return dn.Substring(dn.IndexOf("DC=")).Replace(",DC=",".").Replace("DC=","");
 			}
 
 			private bool IsActivated()

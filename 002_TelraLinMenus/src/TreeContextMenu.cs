@@ -626,9 +626,7 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			// Wake-on-LAN receives the entry's relative name, which keeps its "CN=" prefix, rather
-			// than the cn value.
-			WOL woLan = new WOL(computerObject.Name, "", null, null, null);
+			WOL woLan = new WOL(computerObject.Properties["cn"].Value.ToString(), "", null, null, null);
 			woLan.execute();
 		}
 
@@ -657,6 +655,7 @@ namespace TelraLin.Menus
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
 			LogoffUser logUser = new LogoffUser();
+			logUser.LogOffNowA(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.SourceControl.FindForm());
 		}
 
 		private void ManageServices_Click(Object sender, EventArgs e)
@@ -755,6 +754,7 @@ namespace TelraLin.Menus
 					manage.MenuItems.Add("Computer Management", new EventHandler(Manage_Click));
 					manage.MenuItems.Add("Event Viewer", new EventHandler(EventViewer_Click));
 					manage.MenuItems.Add("Local Users and Groups", new EventHandler(LocalUser_Click));
+					manage.MenuItems.Add("Services", new EventHandler(ManageServices_Click));
 
                     this.MenuItems.Add(manage);
                     this.MenuItems.Add("-");

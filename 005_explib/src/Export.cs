@@ -302,9 +302,9 @@ namespace explib
             //Add columns to the preview listview
             lstPreview.View = View.Details;
             string xmlPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + "\\options.xml";
-            // CodeBase is a file URI. After GetDirectoryName its prefix appears as "file:\", and
-            // that prefix is stripped to get a plain path.
-            xmlPath = xmlPath.Replace("file:\\", "");
+            // CodeBase is a file URI. After GetDirectoryName its prefix appears as "file:\" (Windows)
+            // or "file:" (Mono), and that prefix is stripped to get a plain path.
+            xmlPath = xmlPath.Replace("file:\\", "").Replace("file:", "");
             DataSet xmlDS = new DataSet();
             try
             {
@@ -1005,18 +1005,7 @@ namespace explib
                                 {
                                     if (sfd.FilterIndex == 1)
                                     {
-                                        // In CSV, a separator after a middle column is written
-                                        // only when that value is non-empty, while the separator
-                                        // before the last column is always written. Example with 3
-                                        // columns and values "a","","c": "a" then ",", "" with no
-                                        // comma, then "c", giving "a,c".
-                                        if (i != returnDataSet.Tables[0].Columns.Count - 1)
-                                        {
-                                            if (dr3[dc3.ColumnName.ToString()].ToString() != "")
-                                                ExportFile.Write(",");
-                                        }
-                                        else
-                                            ExportFile.Write(",");
+                                        ExportFile.Write(",");
                                     }
                                     else if (sfd.FilterIndex == 2)
                                     {
@@ -1086,7 +1075,7 @@ namespace explib
 
             //read the xml file and create a new datatable containing its headers for the dataset
             string xmlPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + "\\options.xml";
-            xmlPath = xmlPath.Replace("file:\\", "");
+            xmlPath = xmlPath.Replace("file:\\", "").Replace("file:", "");
             DataSet xmlDS = new DataSet();
             try
             {

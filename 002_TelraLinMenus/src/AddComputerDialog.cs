@@ -1,0 +1,101 @@
+using System;
+using System.Windows.Forms;
+using System.DirectoryServices;
+
+namespace TelraLin.Menus
+{
+	/// <summary>
+	/// New computer (a workstation account) under the container it is given; OK returns once it
+	/// is created.
+	/// </summary>
+	public class AddComputerDialog : System.Windows.Forms.Form
+	{
+		#region Member Variables
+		private DirectoryEntry Container_;
+		private System.Windows.Forms.Label lblName;
+		private System.Windows.Forms.TextBox txtName;
+		private System.Windows.Forms.Button btnOK;
+		private System.Windows.Forms.Button btnCancel;
+		#endregion
+
+		#region Constructors/Destructors
+		public AddComputerDialog(DirectoryEntry container)
+		{
+			InitializeComponent();
+			Container_ = container;
+		}
+		#endregion
+
+		#region Windows Form Designer generated code
+		private void InitializeComponent()
+		{
+			this.lblName = new System.Windows.Forms.Label();
+			this.txtName = new System.Windows.Forms.TextBox();
+			this.btnOK = new System.Windows.Forms.Button();
+			this.btnCancel = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			// 
+			// lblName
+			// 
+			this.lblName.Location = new System.Drawing.Point(8, 12);
+			this.lblName.Name = "lblName";
+			this.lblName.Size = new System.Drawing.Size(96, 16);
+			this.lblName.Text = "Computer name:";
+			// 
+			// txtName
+			// 
+			this.txtName.Location = new System.Drawing.Point(104, 8);
+			this.txtName.Name = "txtName";
+			this.txtName.Size = new System.Drawing.Size(208, 20);
+			// 
+			// btnOK
+			// 
+			this.btnOK.Location = new System.Drawing.Point(156, 44);
+			this.btnOK.Name = "btnOK";
+			this.btnOK.Text = "OK";
+			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+			// 
+			// btnCancel
+			// 
+			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.btnCancel.Location = new System.Drawing.Point(237, 44);
+			this.btnCancel.Name = "btnCancel";
+			this.btnCancel.Text = "Cancel";
+			// 
+			// AddComputerDialog
+			// 
+			this.AcceptButton = this.btnOK;
+			this.CancelButton = this.btnCancel;
+			this.ClientSize = new System.Drawing.Size(320, 76);
+			this.Controls.AddRange(new System.Windows.Forms.Control[] {
+				this.lblName, this.txtName, this.btnOK, this.btnCancel});
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "AddComputerDialog";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.Text = "New Object - Computer";
+			this.ResumeLayout(false);
+		}
+		#endregion
+
+		#region Services
+		private void btnOK_Click(object sender, System.EventArgs e)
+		{
+			try
+			{
+				// A workstation trust account (0x1000) without a password yet (0x0020), named NAME$.
+				DirectoryEntry newComputer = Container_.Children.Add("CN=" + txtName.Text, "computer");
+				newComputer.Properties["sAMAccountName"].Value = txtName.Text.ToUpper() + "$";
+				newComputer.Properties["userAccountControl"].Value = 0x1020;
+				newComputer.CommitChanges();
+				this.DialogResult = DialogResult.OK;
+			}
+			catch(Exception ex)
+			{
+				MessageBox.Show(this, "Could not create the computer for the following reason:\n" + ex.Message, "Create Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+		#endregion
+	}
+}
