@@ -15,5 +15,4 @@ test: build
 
 run: build
 	scripts/dc.sh start
-	@test -f 007_TelraLin/bin/Debug/net48/TelraLin.exe || { echo "The program's start (007_TelraLin) is not there yet."; exit 1; }
 	scripts/with-env.sh mono 007_TelraLin/bin/Debug/net48/TelraLin.exe

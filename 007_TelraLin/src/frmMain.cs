@@ -163,7 +163,7 @@ namespace TelraLin
 			{
 				DirectorySearcher ds = new DirectorySearcher();
 				ds.SearchRoot = new DirectoryEntry(node.Tag.ToString(), null, null, AuthenticationTypes.Secure);
-				ds.Filter = advView ? ContainerFilter : "(&" + ContainerFilter + "(!showInAdvancedViewOnly=TRUE))";
+				ds.Filter = advView ? ContainerFilter : "(&" + ContainerFilter + "(!(showInAdvancedViewOnly=TRUE)))";
 				ds.SearchScope = SearchScope.OneLevel;
 				foreach (SearchResult sr in ds.FindAll())
 				{
