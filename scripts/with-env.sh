@@ -17,7 +17,7 @@ mkdir -p "$top/.run/logs" "$key"
 printf '<values>\n<value name="LogDirectory" type="string">%s</value>\n</values>\n' "$top/.run/logs" >"$key/values.xml"
 xvfb=
 if [ -z "$DISPLAY" ]; then
-	for n in $(seq 90 99); do [ -e /tmp/.X11-unix/X$n ] || break; done
+	for n in $(seq 90 99); do [ -e /tmp/.X11-unix/X$n ] || [ -e /tmp/.X$n-lock ] || break; done
 	Xvfb :$n -screen 0 1280x1024x24 >/dev/null 2>&1 &
 	xvfb=$!
 	export DISPLAY=:$n
