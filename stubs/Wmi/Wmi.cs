@@ -85,7 +85,7 @@ namespace System.Management
 				}
 			}
 			XmlElement c = (XmlElement)computers[m.Groups[1].Value.ToUpper()];
-			if (c == null)
+			if (c == null || c.HasAttribute("off"))
 				throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)", unchecked((int)0x800706BA));
 			// The account is DOMAIN\user from the user name or from the authority "ntlmdomain:DOMAIN".
 			string user = ("" + Options.Username).ToUpper();
@@ -260,10 +260,12 @@ namespace System.Management
 				case "PrintTestPage":
 					return 0;
 				case "Win32Shutdown":
-					// Flags 0 (log off) or 4 (forced log off) clear the logged-on user.
-					if ((Convert.ToInt32(arg) & ~4) == 0)
-						foreach (XmlElement u in node.OwnerDocument.SelectNodes("//class[@name='Win32_ComputerSystem']/o"))
-							u.RemoveAttribute("UserName");
+					// Every flag ends the logged-on user's session; shut down (1) and power off (8)
+					// leave the computer unreachable for the rest of the run.
+					foreach (XmlElement u in node.OwnerDocument.SelectNodes("//class[@name='Win32_ComputerSystem']/o"))
+						u.RemoveAttribute("UserName");
+					if ((Convert.ToInt32(arg) & 9) != 0)
+						node.OwnerDocument.DocumentElement.SetAttribute("off", "true");
 					return 0;
 			}
 			throw new ManagementException(ManagementStatus.InvalidMethod);

@@ -106,6 +106,17 @@ namespace TelraLin.Tests
 			((Button)Open(f, "btnOK")).PerformClick();
 			Assert.True(f.IsDisposed);
 			Assert.Equal("No user is logged on to PC02.", Open(new CurrentUserForm("PC02", Ns, Dom), "lblUser").Text);
+			// A restart ends the session and the computer answers; after a shut down it does not.
+			f = new ShutdownForm("PC03", Dom);
+			((RadioButton)f.Controls["rbRestart"]).Checked = true;
+			((Button)Open(f, "btnOK")).PerformClick();
+			Assert.Equal("No user is logged on to PC03.", Open(new CurrentUserForm("PC03", Ns, Dom), "lblUser").Text);
+			f = new ShutdownForm("PC03", Dom);
+			((RadioButton)f.Controls["rbShutdown"]).Checked = true;
+			((Button)Open(f, "btnOK")).PerformClick();
+			CurrentUserForm user = new CurrentUserForm("PC03", Ns, Dom);
+			Open(user, "lblUser");
+			Assert.True(user.IsDisposed);
 		}
 
 		[Fact]
