@@ -451,7 +451,8 @@ namespace TelraLin.Menus
 		private void AdvancedExport_Click(Object sender, EventArgs e)
 		{
 			explib.Export exp = new explib.Export();
-
+			// The location tree's tags are "LDAP://" and the distinguished name.
+			exp.Path = "LDAP://" + new DirectoryEntry(GetTag(), null, null, AuthenticationTypes.Secure).Properties["distinguishedName"].Value.ToString();
 			exp.Show();		
 		}
 

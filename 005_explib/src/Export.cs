@@ -706,16 +706,16 @@ namespace explib
                 //all other cases:
                 string filterString = string.Empty;//start filter string
                 int checkeditems = 0;//count number of items checked
-                // Items are read with their old check state, so the clicked item is not included
-                // yet when it is being checked.
+                // Items are read with their old check state, so the clicked item is skipped here
+                // and added below only when it is being checked.
                 foreach (ListViewItem lstItem in lstObjects.Items)
                 {
-                    if (lstItem.Checked && lstItem.Tag.ToString() != "user")//add all but user
+                    if (lstItem.Checked && lstItem.Index != e.Index && lstItem.Tag.ToString() != "user")//add all but user
                     {
                         filterString += string.Format("(objectCategory={0})", lstItem.Tag.ToString());
                         checkeditems++;
                     }
-                    else if (lstItem.Checked && lstItem.Tag.ToString() == "user")
+                    else if (lstItem.Checked && lstItem.Index != e.Index && lstItem.Tag.ToString() == "user")
                     {
                         // Users are matched on person plus user, because computers also have
                         // objectClass user.
@@ -724,8 +724,7 @@ namespace explib
                     }
                 }
                 // The clicked item's old state was unchecked, which means it is being checked now,
-                // so its term is appended here. When it is being unchecked, the loop above already
-                // skipped it.
+                // so its term is appended here.
                 if (!lstObjects.Items[e.Index].Checked && lstObjects.Items[e.Index].Tag.ToString() != "user")//if checkbox is being unchecked remove it from the string
                     filterString += string.Format("(objectCategory={0})", lstObjects.Items[e.Index].Tag.ToString());
                 else if(!lstObjects.Items[e.Index].Checked && lstObjects.Items[e.Index].Tag.ToString() == "user")
@@ -771,14 +770,11 @@ namespace explib
                 pg.Size = new System.Drawing.Size(200, 15);
                 pg.Location = new System.Drawing.Point(statusBar1.Width - 230, statusBar1.Height / 2 - 6);
                 statusBar1.Controls.Add(pg);
-                // Captures the filter on the UI thread before the worker starts. DataToExport
-                // still reads cmbBox.Text itself.
+                // Captures the filter before the preview runs. DataToExport still reads
+                // cmbBox.Text itself.
                 currentFilterString = cmbBox.Text.ToString();
-                // Preview and export run on background threads, so closing the form does not wait
-                // for them.
-                Thread th = new Thread(new ThreadStart(PreviewExport));
-                th.IsBackground = true;
-                th.Start();
+                // Preview and export run on the UI thread, which owns the form they fill.
+                PreviewExport();
                 return;
             }
             else if (e.Button.Tag.ToString() == "export")
@@ -786,9 +782,7 @@ namespace explib
                 pg.Size = new System.Drawing.Size(200, 15);
                 pg.Location = new System.Drawing.Point(statusBar1.Width - 230, statusBar1.Height / 2 - 6);
                 statusBar1.Controls.Add(pg);
-                Thread th = new Thread(new ThreadStart(ExportToFile));
-                th.IsBackground = true;
-                th.Start();
+                ExportToFile();
                 return;
             }
             else if (e.Button.Tag.ToString() == "edit")
@@ -1044,10 +1038,10 @@ namespace explib
             }
             else
             {
-                // A cancelled save discards earlier data but leaves threadsRunning set by this
-                // method.
+                // A cancelled save discards earlier data and frees the form for the next task.
                 returnDataSet = new DataSet();
                 dialogOpen = false;
+                threadsRunning = false;
                 return;
             }
             dialogOpen = false;
@@ -1064,8 +1058,7 @@ namespace explib
         /// </summary>
         private bool DataToExport()
         {
-            // Runs on a worker thread yet reads cmbBox and the tree and writes to the status bar
-            // and progress bar directly.
+            // Reads cmbBox and the tree and writes to the status bar and progress bar directly.
             threadsRunning = true;
             bool returnValue = false;//false default
             returnDataSet = new DataSet();

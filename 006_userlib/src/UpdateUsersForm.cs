@@ -304,9 +304,10 @@ namespace userlib
 			else
 				btnOK.Enabled = false;
 
-			// Any earlier path is dropped whenever the source changes, so OK cannot go ahead with
-			// a file picked for a different source type.
+			// Any earlier path and file type are dropped whenever the source changes, so OK cannot
+			// go ahead with a file picked for a different source type.
 			whatFile.FileName = "";
+			whatFile.Filter = null;
 		}
 
 		private void btnOK_Click(object sender, System.EventArgs e)

@@ -53,18 +53,6 @@ namespace TelraLin.Tests
 					typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(b) });
 		}
 
-		delegate bool Done();
-
-		// Waits for a worker thread (at most 60 s) without pumping this thread's messages: the worker
-		// updates the form itself, and Mono's drawing is not safe on two threads at once.
-		static void Wait(Done done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(60);
-			while (!done() && DateTime.Now < end)
-				System.Threading.Thread.Sleep(50);
-			Assert.True(done());
-		}
-
 		[Fact]
 		public void LoadChecksDomainTreeAndStaffSubtree()
 		{
@@ -87,6 +75,10 @@ namespace TelraLin.Tests
 			{
 				Select(exp, "user", "group");
 				Assert.Equal("(|(&(objectCategory=person)(objectClass=user))(objectCategory=group))", Get(exp, "cmbBox").Text);
+				// Unchecking a kind takes it out of the filter.
+				foreach (ListViewItem item in ((ListView)Get(exp, "lstObjects")).Items)
+					if (item.Tag.ToString() == "group") item.Checked = false;
+				Assert.Equal("(|(&(objectCategory=person)(objectClass=user)))", Get(exp, "cmbBox").Text);
 				Select(exp, "all");
 				Assert.Equal("(objectCategory=*)", Get(exp, "cmbBox").Text);
 				int n = 0;
@@ -97,13 +89,15 @@ namespace TelraLin.Tests
 		}
 
 		[Fact]
-		public void PreviewListsStaffUsersWithConvertedValues()
+		public void PreviewAfterCancelledExportListsStaffUsersWithConvertedValues()
 		{
+			using (new DialogAnswerer("Cancel"))
 			using (Export exp = Open())
 			{
 				Select(exp, "user");
+				Click(exp, "export");
+				// Preview has finished when the click returns.
 				Click(exp, "preview");
-				Wait(delegate { return Get(exp, "statusBar1").Text == "Ready!"; });
 				ListView list = (ListView)Get(exp, "lstPreview");
 				Assert.Equal(2, list.Items.Count);
 				Assert.Equal("objectGuid", list.Columns[4].Text);
@@ -120,36 +114,17 @@ namespace TelraLin.Tests
 		{
 			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "explib-test.csv");
 			File.Delete(file);
-			string done = "";
-			bool queued = false;
 			using (Export exp = Open())
+			using (DialogAnswerer answer = new DialogAnswerer("Save", delegate(Form f)
+			{
+				// Mono's file dialog: the file name box is the ComboBox still empty.
+				foreach (Control c in f.Controls)
+					if (c is ComboBox && c.Text == "") c.Text = file;
+			}))
 			{
 				Select(exp, "user");
 				Click(exp, "export");
-				// The worker thread shows the save dialog, then the closing message: answered on
-				// that thread.
-				Wait(delegate
-				{
-					try
-					{
-						foreach (Form f in Application.OpenForms)
-							if (f.Modal && f.IsHandleCreated && !queued)
-							{
-								queued = true;
-								f.BeginInvoke(new MethodInvoker(delegate
-								{
-									// Mono's file dialog: the file name box is the ComboBox still empty.
-									foreach (Control c in f.Controls)
-										if (c is ComboBox && c.Text == "") c.Text = file;
-									done += f.Text;
-									(DialogAnswerer.Find(f, "Save") ?? DialogAnswerer.Find(f, "OK")).PerformClick();
-									queued = false;
-								}));
-							}
-					}
-					catch (InvalidOperationException) { }
-					return done.EndsWith("Complete");
-				});
+				Assert.StartsWith("Complete: ", (string)answer.Seen[1]);
 				string[] lines = File.ReadAllLines(file);
 				Assert.Equal(2, lines.Length);
 				// Every row keeps the five columns, the empty description included.

@@ -140,6 +140,14 @@ namespace TelraLin.Tests
 			menu = Pop("OU=Lab," + Dom);
 			Assert.Equal("Tools|-|Move|Export List|-|New|-|Rename|Delete|-|Properties", Texts(menu));
 			Assert.Equal("Advanced Export|Update Users", Texts(Item(menu, "Tools")));
+			// Advanced Export opens with this OU checked and selected, the domain not.
+			Item(menu, "Advanced Export").PerformClick();
+			Form export = null;
+			foreach (Form f in Application.OpenForms) if (f is explib.Export) export = f;
+			TreeView location = (TreeView)export.Controls.Find("treeLocation", true)[0];
+			Assert.Equal("Lab", location.SelectedNode.Text);
+			Assert.True(location.SelectedNode.Checked && !location.Nodes[0].Checked);
+			export.Close();
 			foreach (string kind in new string[] { "User", "InetOrgPerson", "Group", "Organizational Unit", "Contact", "Computer" })
 				Assert.NotNull(Item(Item(menu, "New"), kind));
 

@@ -63,6 +63,31 @@ namespace TelraLin.Tests
 			Assert.DoesNotContain("Failed", written);
 		}
 
+		[Fact]
+		public void SourceTypeFollowsTheCheckedBoxAfterBrowse()
+		{
+			string csv = Path.Combine(Path.GetTempPath(), "userlib-browsed.csv");
+			string txt = Path.ChangeExtension(csv, ".txt");
+			File.WriteAllText(csv, "Name\nAlice Smith\n");
+			File.WriteAllText(txt, "Mail\tName\r\n");
+			UpdateUsersForm form = new UpdateUsersForm();
+			using (new DialogAnswerer("OK", delegate(Form f)
+			{
+				((CheckBox)f.Controls.Find("ckCSV", true)[0]).Checked = true;
+				// Mono's file dialog: the file name box is the ComboBox still empty.
+				using (new DialogAnswerer("Open", delegate(Form d)
+				{
+					foreach (Control c in d.Controls)
+						if (c is ComboBox && c.Text == "") c.Text = csv;
+				}))
+					((Button)f.Controls.Find("btnBrowseCsv", true)[0]).PerformClick();
+				((CheckBox)f.Controls.Find("ckTab", true)[0]).Checked = true;
+				Set(f, "txtTab", txt);
+			}))
+				Assert.Equal(DialogResult.OK, form.ShowDialog());
+			Assert.Equal("txt", form.Filter);
+		}
+
 		[Theory]
 		[InlineData("txt", "userlib-staff.txt", "Name", "Bob Jones", 2)]
 		[InlineData("mdb", "../../../../../../shared/data/nwind.mdb", "LastName", "Davolio", 9)]
