@@ -64,6 +64,8 @@ namespace TelraLin.Menus
 				// Image indexes below are looked up by name in a new image list each time; they
 				// are assumed to match the list assigned here.
 				ImageList = ImageLibrary.frmMainImages();
+				// The toolbar does not take the focus, so Delete still sees the list's or tree's.
+				SetStyle(ControlStyles.Selectable, false);
 				ButtonClick += new ToolBarButtonClickEventHandler(this.TopToolBar_ButtonClick);
 
 				ToolBarButton newUser = new ToolBarButton();

@@ -973,7 +973,8 @@ namespace TelraLin.Menus
 
 		public MenuItem NewObjectMenu()
 		{
-			DirectoryEntry objEnt = new DirectoryEntry(GetTag(), null, null, AuthenticationTypes.Secure);
+			// With no single object selected, the ListView's own Tag holds the container.
+			DirectoryEntry objEnt = new DirectoryEntry(GetTag() != null ? GetTag() : this.SourceControl.Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			DirectoryEntry ent = objEnt;
 			// Loads only allowedChildClasses, the classes the schema allows under this object. The
 			// New submenu lists just the kinds this menu can create.

@@ -173,10 +173,9 @@ namespace TelraLin.Views
                 }
                 catch(Exception e)
                 {
-                    // After a failed connection the method still goes on to run the query against
-                    // the same scope.
                     MessageBox.Show(this, "Cannot connect to remote machine for the following reason:\n" + 
                             e.Message, "Connection Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return lst;
                 }
             }
             // Only these properties are fetched; any other property read from the results is not

@@ -132,7 +132,8 @@ namespace TelraLin
 		#region Tree
 			/// <summary>
 			/// The root is the domain's default naming context; below it two levels of
-			/// containers, and each expand loads the level under the one shown.
+			/// containers, and each expand loads the level under the one shown. The root is
+			/// selected, so the list shows it.
 			/// </summary>
 			private void LoadTree()
 			{
@@ -147,6 +148,7 @@ namespace TelraLin
 				LoadNode(root);
 				root.Expand();
 				treeDomain.EndUpdate();
+				treeDomain.SelectedNode = root;
 			}
 
 			private void LoadNode(TreeNode node)
@@ -226,7 +228,7 @@ namespace TelraLin
 					{
 						TreeHistory.RemoveRange(TreeHistoryIndex + 1, TreeHistory.Count - TreeHistoryIndex - 1);
 					}
-					TreeHistory.Add(e.Node);
+					TreeHistory.Add(e.Node.Tag.ToString());
 					TreeHistoryIndex = TreeHistory.Count - 1;
 				}
 				topToolBar.DisableEnableHistoryButtons(TreeHistory, TreeHistoryIndex);
@@ -240,12 +242,24 @@ namespace TelraLin
 				{
 					return;
 				}
+				string oldPath = e.Node.Tag.ToString();
 				try
 				{
-					DirectoryEntry de = new DirectoryEntry(e.Node.Tag.ToString(), null, null, AuthenticationTypes.Secure);
+					DirectoryEntry de = new DirectoryEntry(oldPath, null, null, AuthenticationTypes.Secure);
 					// Keeps the naming attribute ("CN=", "OU=") of the distinguished name.
 					de.Rename(de.Properties["distinguishedName"].Value.ToString().Substring(0, 3) + e.Label);
 					e.Node.Tag = de.Path;
+					// The children, and the list and toolbar where they show this container, take
+					// the new paths.
+					LoadNode(e.Node);
+					if (String.Compare(domainList.LView.Tag.ToString(), oldPath, true) == 0)
+					{
+						domainList.ChangePath(de);
+					}
+					if (String.Compare(topToolBar.Path, oldPath, true) == 0)
+					{
+						topToolBar.Path = de.Path;
+					}
 				}
 				catch (Exception ex)
 				{
@@ -320,11 +334,8 @@ namespace TelraLin
 				TreeContextMenu menu = (TreeContextMenu)sender;
 				if (menu.TreeNodeMoved != null)
 				{
-					TreeNode moved = FindNode(treeDomain.Nodes, menu.TreeNodeMoved);
-					if (moved != null)
-					{
-						moved.Remove();
-					}
+					// Moved from the tree: the selected node, to the path TreeNodeMoved holds.
+					MoveNode(treeDomain.SelectedNode, menu.TreeNodeMoved);
 					menu.TreeNodeMoved = null;
 				}
 				else if (e.Path != null)
@@ -332,10 +343,49 @@ namespace TelraLin
 					TreeNode altered = FindNode(treeDomain.Nodes, e.Path);
 					if (altered != null)
 					{
-						LoadNode(altered);
+						try
+						{
+							LoadNode(altered);
+						}
+						catch (Exception)
+						{
+							// Moved from the list: its new path is that of the container of its
+							// name that the tree does not hold.
+							DirectorySearcher ds = new DirectorySearcher();
+							ds.Filter = "(&" + ContainerFilter + "(name=" + altered.Text.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29") + "))";
+							string newPath = null;
+							foreach (SearchResult sr in ds.FindAll())
+							{
+								if (FindNode(treeDomain.Nodes, sr.GetDirectoryEntry().Path) == null)
+								{
+									newPath = sr.GetDirectoryEntry().Path;
+								}
+							}
+							MoveNode(altered, newPath);
+						}
 					}
 				}
 				domainList.BuildList();
+			}
+
+			/// <summary>
+			/// A moved container leaves its old place in the tree (its parent is selected when it
+			/// was), and shows under its new parent where the tree holds that parent.
+			/// </summary>
+			private void MoveNode(TreeNode node, string newPath)
+			{
+				if (node == treeDomain.SelectedNode)
+				{
+					treeDomain.SelectedNode = node.Parent;
+				}
+				node.Remove();
+				TreeNode parent = newPath == null ? null : FindNode(treeDomain.Nodes, new DirectoryEntry(newPath, null, null, AuthenticationTypes.Secure).Parent.Path);
+				if (parent != null)
+				{
+					node.Tag = newPath;
+					parent.Nodes.Add(node);
+					LoadNode(node);
+				}
 			}
 
 			private void Menu_ServicesClicked(object sender, ServicesClickEventArgs e)
@@ -356,13 +406,15 @@ namespace TelraLin
 			private void topToolBar_HistoryClicked(object sender, HistoryClickEventArgs e)
 			{
 				int index = e.Forward ? TreeHistoryIndex + 1 : TreeHistoryIndex - 1;
-				if (index < 0 || index >= TreeHistory.Count)
+				// The history holds paths: the tree's nodes are replaced on every reload.
+				TreeNode node = index < 0 || index >= TreeHistory.Count ? null : FindNode(treeDomain.Nodes, (string)TreeHistory[index]);
+				if (node == null)
 				{
 					return;
 				}
 				TreeHistoryIndex = index;
 				inHistory = true;
-				treeDomain.SelectedNode = (TreeNode)TreeHistory[index];
+				treeDomain.SelectedNode = node;
 				inHistory = false;
 				topToolBar.DisableEnableHistoryButtons(TreeHistory, TreeHistoryIndex);
 			}

@@ -153,6 +153,9 @@ namespace TelraLin.Tests
 
 			Assert.Equal("Move|Disable|Rename|Delete|-|Properties", Texts(Pop("CN=Alice Smith,OU=Staff," + Dom)));
 			Assert.Equal("Move|Enable|Rename|Delete|-|Properties", Texts(Pop("CN=Bob Jones,OU=Staff," + Dom)));
+			// On the list's empty area, New offers what the list's container allows.
+			list.Tag = Ldap("CN=Builtin," + Dom);
+			Assert.Null(Item(Item(Pop(), "New"), "Organizational Unit"));
 		}
 
 		[Theory]
