@@ -9,7 +9,6 @@ using System.DirectoryServices;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using System.Threading;
 using Microsoft.Win32;
 
 namespace explib

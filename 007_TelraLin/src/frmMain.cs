@@ -356,9 +356,10 @@ namespace TelraLin
 							string newPath = null;
 							foreach (SearchResult sr in ds.FindAll())
 							{
-								if (FindNode(treeDomain.Nodes, sr.GetDirectoryEntry().Path) == null)
+								string path = sr.GetDirectoryEntry().Path;
+								if (FindNode(treeDomain.Nodes, path) == null)
 								{
-									newPath = sr.GetDirectoryEntry().Path;
+									newPath = path;
 								}
 							}
 							MoveNode(altered, newPath);
