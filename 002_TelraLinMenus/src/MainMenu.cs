@@ -160,8 +160,8 @@ namespace TelraLin.Menus
 					}
 				}
 				// Checked after the list view, so if both report focus the tree's node wins for
-				// mainEntry.
-				if ( adTree_.Focused )
+				// mainEntry. A tree with no selected node leaves the computer actions disabled.
+				if ( adTree_.Focused && adTree_.SelectedNode != null )
 				{
 					mainEntry = new DirectoryEntry(adTree_.SelectedNode.Tag.ToString(), null, null, AuthenticationTypes.Secure );
 					if ( mainEntry.SchemaClassName == "computer" )

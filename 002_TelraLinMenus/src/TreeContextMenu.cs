@@ -72,6 +72,10 @@ namespace TelraLin.Menus
 		/// Path handed to the property worker thread. It is set just before that thread starts.
 		/// </summary>
 		private string PropertyTag = string.Empty;
+		/// <summary>
+		/// Instance handle of this module, handed to the property sheet with PropertyTag.
+		/// </summary>
+		private IntPtr PropertyInstance = IntPtr.Zero;
 		private bool advView = false;
 		private View WhatView = View.Details;
 
@@ -327,12 +331,12 @@ namespace TelraLin.Menus
 						// as altered afterwards.
 						DirectoryEntry parentEntry = delEntry.Parent;
 						TreeNode parentNode = DomainTreeView.SelectedNode.Parent;
-						// The tree node is removed before DeleteTree runs. If the directory delete
-						// then fails, the node is already gone from the tree until a refresh.
+						// DeleteTree runs before the tree node is removed, so a failed delete leaves
+						// the node in place.
+						delEntry.DeleteTree();
 						DomainTreeView.SelectedNode.Remove();
 						DomainTreeView.SelectedNode = parentNode;
 						DomainTreeView.Select();
-						delEntry.DeleteTree();
 						OnObjectAltered(new ObjectAlteredEventArgs(this.SourceControl, parentEntry.Path));
 					}
 					catch(Exception ex)
@@ -425,13 +429,13 @@ namespace TelraLin.Menus
 				try 
 				{
 					Type type = GetType();
-					System.Runtime.InteropServices.Marshal.GetHINSTANCE(type.Module);
+					PropertyInstance = System.Runtime.InteropServices.Marshal.GetHINSTANCE(type.Module);
 					PropertyTag = adObject.Path.ToString();
 
 					// The native property sheet runs on its own STA background thread, so the
 					// menu's UI thread is not blocked while it is open. Being a background thread,
-					// it does not keep the process alive on exit. PropertyTag is set before the
-					// start because the worker reads it.
+					// it does not keep the process alive on exit. PropertyTag and PropertyInstance
+					// are set before the start because the worker reads them.
 					Thread WorkItem = new Thread(new ThreadStart(PropertyWorker));
 					WorkItem.ApartmentState = ApartmentState.STA;
 					WorkItem.IsBackground = true;
@@ -698,7 +702,7 @@ namespace TelraLin.Menus
 		{
 			ListView MDIChild = (ListView)this.SourceControl;
 			// The container menu is built only when nothing is selected. With several items
-			// selected the menu stays empty.
+			// selected the menu offers what acts on all of them: Move and Delete.
 			if(MDIChild.SelectedItems.Count == 0)
 			{
 			
@@ -709,6 +713,11 @@ namespace TelraLin.Menus
 				this.MenuItems.Add(viewMenu);
 				this.MenuItems.Add("-");
 				this.MenuItems.Add("Refresh", new EventHandler(Refresh_Click));
+			}
+			else
+			{
+				this.MenuItems.Add("Move", new EventHandler(Move_Click));
+				this.MenuItems.Add("Delete", new EventHandler(Delete_Click));
 			}
 		}
 
@@ -873,11 +882,11 @@ namespace TelraLin.Menus
 			dialog.Filter = "Tab Delimited Text File (*.txt)|*.txt|Comma Seperated Text File (*.csv)|*.csv";
 			if(dialog.ShowDialog() == DialogResult.OK)
 			{
+				TextWriter txtWrt = null;
 				try
 				{
-					// The writer is closed only on success. If an exception is thrown mid-write,
-					// the file is left open.
-					TextWriter txtWrt = new StreamWriter(dialog.FileName);
+					// The writer is closed on success, and by the catch below if a write throws.
+					txtWrt = new StreamWriter(dialog.FileName);
 					// FilterIndex is 1-based: 1 selects tab-delimited output and 2 selects
 					// comma-separated output. Each row uses the same separator as the header.
 					if(dialog.FilterIndex == 1)
@@ -907,9 +916,9 @@ namespace TelraLin.Menus
 						}
 						else if(dialog.FilterIndex == 2)
 						{
-							// Values are not quoted, so a comma inside a name or description
-							// shifts the columns in CSV output.
-							txtWrt.WriteLine(name + "," + objType + "," + description);
+							// Each value is quoted, with its quotes doubled, so a comma inside a
+							// name or description stays in its column.
+							txtWrt.WriteLine("\"" + name.Replace("\"", "\"\"") + "\",\"" + objType + "\",\"" + description.Replace("\"", "\"\"") + "\"");
 						}
 					}
 
@@ -917,6 +926,7 @@ namespace TelraLin.Menus
 				}
 				catch(Exception se)
 				{
+					if(txtWrt != null) txtWrt.Close();
 					MessageBox.Show(se.ToString(), "Error Creating File");
 				}
 			}
@@ -1046,9 +1056,7 @@ namespace TelraLin.Menus
 		{
 			if(PropertyTag != null)
 			{
-				// The worker thread reads SourceControl.Handle directly, not through the UI
-				// thread.
-				ShowProperties(PropertyTag, this.SourceControl.Handle);
+				ShowProperties(PropertyTag, PropertyInstance);
 			}
 		}
 

@@ -251,7 +251,9 @@ namespace TelraLin.Tests
 		[Fact]
 		public void ExportListWritesTabAndCsv()
 		{
-			Make("CN=Exported", "contact");
+			DirectoryEntry exported = new DirectoryEntry(Ldap(Make("CN=Exported", "contact")));
+			exported.Properties["description"].Value = "made by \"Menus\", Tests";
+			exported.CommitChanges();
 			string[] files = { Path.GetTempPath() + "menus-export.txt", Path.GetTempPath() + "menus-export.csv" };
 			for (int i = 0; i < 2; i++)
 			{
@@ -265,8 +267,8 @@ namespace TelraLin.Tests
 							else c.Text = files[i];
 						}
 				});
-				string sep = i == 0 ? "\t" : ",";
-				Assert.Equal(new string[] { "Name" + sep + "Type" + sep + "Description", "Exported" + sep + "contact" + sep + "made by Menus.Tests" }, File.ReadAllLines(files[i]));
+				// CSV quotes each value, so the description's comma stays in its column.
+				Assert.Equal(new string[] { i == 0 ? "Name\tType\tDescription" : "Name,Type,Description", i == 0 ? "Exported\tcontact\tmade by \"Menus\", Tests" : "\"Exported\",\"contact\",\"made by \"\"Menus\"\", Tests\"" }, File.ReadAllLines(files[i]));
 			}
 		}
 
@@ -342,6 +344,12 @@ namespace TelraLin.Tests
 				foreach (MenuItem item in main.MenuItems[1].MenuItems)
 					if (item.Text != "-") Assert.Equal(item.Text.StartsWith("Advanced") || item.Text.StartsWith("Bulk") || dn.StartsWith("CN=PC01"), item.Enabled);
 			}
+			// The tree focused with no node selected: the menu is built, the computer actions off.
+			tree.SelectedNode = null;
+			tree.Focus();
+			Application.DoEvents();
+			main.toolsMenu_Popup();
+			Assert.False(main.MenuItems[1].MenuItems[3].Enabled);
 		}
 	}
 }
