@@ -241,6 +241,10 @@ namespace explib
                 username_ = null;
             if (password_ == "" || password_ == string.Empty)
                 password_ = null;
+            // Binds use the current Windows identity unless Username and Password are set
+            // before the form is shown.
+            username_ = null;
+            password_ = null;
         }
         
         #region Form construction
@@ -249,10 +253,6 @@ namespace explib
         /// </summary>
         private void Export_Load(object sender, System.EventArgs e)
         {
-            // Credentials are cleared on every load, so binds use the current Windows identity
-            // even if Username or Password were set.
-            username_ = null;
-            password_ = null;
             statusBar1.Text = "Ready!";
 
             /*Initialize Events*/
@@ -986,10 +986,10 @@ namespace explib
                             try
                             {
                                 i++;
-                                // Values containing a comma are quoted. Embedded quotes are
-                                // written as they are, in both file types.
-                                if (dr3[dc3.ColumnName.ToString()].ToString().IndexOfAny(",".ToCharArray()) >= 0)
-                                    ExportFile.Write("\"" + dr3[dc3.ColumnName.ToString()].ToString() + "\"");
+                                // Values containing a comma or a quote are quoted, with embedded
+                                // quotes doubled, in both file types.
+                                if (dr3[dc3.ColumnName.ToString()].ToString().IndexOfAny(",\"".ToCharArray()) >= 0)
+                                    ExportFile.Write("\"" + dr3[dc3.ColumnName.ToString()].ToString().Replace("\"", "\"\"") + "\"");
                                 else
                                     ExportFile.Write(dr3[dc3.ColumnName.ToString()].ToString());
                                 // No separator after the last column. Tab files always get one tab
@@ -1009,6 +1009,7 @@ namespace explib
                             catch (Exception)
                             {
                                 MessageBox.Show(this, "Error writing line to the selected file.", "Line Skipped", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                ExportFile.Close();
                                 dialogOpen = false;
                                 threadsRunning = false;
                                 return;

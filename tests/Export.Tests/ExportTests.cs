@@ -69,6 +69,19 @@ namespace TelraLin.Tests
 		}
 
 		[Fact]
+		public void LoadBindsWithTheAccountGiven()
+		{
+			Export exp = new Export();
+			exp.Username = "CORP\\Administrator";
+			exp.Password = "not the password";
+			// The directory refuses the bind, so Load fails and the form does not open.
+			exp.Show();
+			Application.DoEvents();
+			Assert.False(exp.Visible);
+			exp.Dispose();
+		}
+
+		[Fact]
 		public void CheckingObjectTypesWritesFilter()
 		{
 			using (Export exp = Open())
