@@ -305,8 +305,9 @@ namespace userlib
 				btnOK.Enabled = false;
 
 			// Any earlier path and file type are dropped whenever the source changes, so OK cannot
-			// go ahead with a file picked for a different source type.
-			whatFile.FileName = "";
+			// go ahead with a file picked for a different source type; the path shown in the
+			// checked source's box is the one kept.
+			whatFile.FileName = ckCSV.Checked ? txtCSV.Text : ckTab.Checked ? txtTab.Text : ckAccess.Checked ? txtAccess.Text : "";
 			whatFile.Filter = null;
 		}
 
@@ -466,11 +467,10 @@ namespace userlib
 			StreamWriter sw;
 
 			try{
-				// Month, day and year have no padding, so 1/12 and 11/2 of the same year give the
-				// same name; the file is opened for append, so runs on the same day share one
-				// file.
-				sw = new StreamWriter(LogDest + "update." + DateTime.Now.Month.ToString() + 
-					DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString() + ".txt", true);
+				// Month and day are two digits each, so every date gives its own name; the file is
+				// opened for append, so runs on the same day share one file.
+				sw = new StreamWriter(LogDest + "update." + DateTime.Now.ToString("MM") + 
+					DateTime.Now.ToString("dd") + DateTime.Now.Year.ToString() + ".txt", true);
 				sw.WriteLine("<-------------------------- "+ DateTime.Now.TimeOfDay.ToString() + "-------------------------->");
 			}
 			catch (Exception e){
@@ -575,7 +575,8 @@ namespace userlib
 			Software = HKLM.OpenSubKey("SOFTWARE\\TELDARA Software\\WinRadar_v2");
 			if (Software != null){
 				try{
-					LogDirectory = (string)Software.GetValue("LogDirectory");
+					// A missing value throws here, so it is reported like an unreadable one.
+					LogDirectory = Software.GetValue("LogDirectory").ToString();
 				}
 				catch(Exception){
 					MessageBox.Show(this, "Error reading registry key for log file directory.",

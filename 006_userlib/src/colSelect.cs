@@ -164,9 +164,12 @@ namespace userlib
 		private void GetColumnsTabFile()
 		{
 			StreamReader st = this.ReturnOpenFile(this.Filename_);
+			if (st == null)
+				return;
 			string buffer = st.ReadLine();
 			st.Close();
-			if(buffer.IndexOf("\t") > -1)
+			// An empty file has no first line and is rejected like one with no tab.
+			if(buffer != null && buffer.IndexOf("\t") > -1)
 			{
 				string [] cols = buffer.Split(new char [] {'\t'});
 				if (cols.Length != 0)
@@ -219,6 +222,7 @@ namespace userlib
 			}
 			catch 
 			{
+				this.DialogResult = DialogResult.Abort;
 				this.Close();
 			}
 				
@@ -331,7 +335,8 @@ namespace userlib
 		}
 
 		/// <summary>
-		/// When opening fails, this shows a message, disposes the parent and returns null.
+		/// When opening fails, this shows a message, sets the dialog's result to Abort and
+		/// returns null.
 		/// </summary>
 		private System.IO.StreamReader ReturnOpenFile(string fileName)
 		{
@@ -346,7 +351,7 @@ namespace userlib
 			{
 				MessageBox.Show(this,"Error Loading file, make sure this is a plain text file \nand try again.","File Load Error",MessageBoxButtons.OK,MessageBoxIcon.Error);
 				st = null;
-				this.Parent.Dispose();
+				this.DialogResult = DialogResult.Abort;
 				
 				
 			}
@@ -354,13 +359,13 @@ namespace userlib
 			{
 				MessageBox.Show(this,"The file was not found, please selecte another file \nand try again","File Not Found",MessageBoxButtons.OK,MessageBoxIcon.Error);
 				st = null;
-				this.Parent.Dispose();
+				this.DialogResult = DialogResult.Abort;
 			}
 			catch(Exception)
 			{
 				MessageBox.Show(this,"Unknown Error, make sure the file is a plain text file and that\n you have permission to read this file and try again.","Unknown File Error",MessageBoxButtons.OK,MessageBoxIcon.Error);
 				st = null;
-				this.Parent.Dispose();
+				this.DialogResult = DialogResult.Abort;
 			}
 			return st;
 			

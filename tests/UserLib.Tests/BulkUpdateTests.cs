@@ -34,7 +34,7 @@ namespace TelraLin.Tests
 			File.WriteAllText(file, "Name,Dept\n\"Alice Smith\",Sales\n\"Bob Jones\",IT\n");
 			string street = "006 Userlib Road " + DateTime.Now.Ticks;
 			string logDir = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TELDARA Software\WinRadar_v2").GetValue("LogDirectory");
-			string log = Path.Combine(logDir, "update." + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Year + ".txt");
+			string log = Path.Combine(logDir, "update." + DateTime.Now.ToString("MMdd") + DateTime.Now.Year + ".txt");
 			long before = File.Exists(log) ? new FileInfo(log).Length : 0;
 
 			using (DialogAnswerer a = new DialogAnswerer("OK", delegate(Form f)
@@ -86,6 +86,24 @@ namespace TelraLin.Tests
 			}))
 				Assert.Equal(DialogResult.OK, form.ShowDialog());
 			Assert.Equal("txt", form.Filter);
+		}
+
+		[Theory]
+		[InlineData("userlib-missing.txt", "File Not Found")]
+		[InlineData("userlib-empty.txt", "Format Error")]
+		public void UnreadableTabFileAbortsColumnDialog(string name, string message)
+		{
+			string file = Path.Combine(Path.GetTempPath(), name);
+			File.Delete(file);
+			if (name == "userlib-empty.txt") File.WriteAllText(file, "");
+			colSelect c = new colSelect();
+			c.Filter = "txt";
+			c.Filename = file;
+			using (DialogAnswerer a = new DialogAnswerer("OK"))
+			{
+				Assert.Equal(DialogResult.Abort, c.ShowDialog());
+				Assert.StartsWith(message + ": ", (string)a.Seen[0]);
+			}
 		}
 
 		[Theory]
