@@ -348,6 +348,8 @@ namespace TelraLin.Views
             // The count is taken from the search results, so children skipped above are still
             // included in it.
             statListPanel.Text = DirectoryTree.Properties["name"].Value.ToString() + "     " + results.Count.ToString() + "  objects";
+            results.Dispose();
+            ds.Dispose();
         }
 
         /// <summary>

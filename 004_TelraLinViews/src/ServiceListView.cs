@@ -137,7 +137,9 @@ namespace TelraLin.Views
         /// <returns></returns>
         public ListView GO()
         {
-            ListView lst = new ListView();
+            // The list returned is the one that shows the services; each call starts it afresh.
+            ListView lst = listView1;
+            listView1.Clear();
             listView1.View = System.Windows.Forms.View.Details;
             listView1.Columns.Add("Name", 175, HorizontalAlignment.Left);
             listView1.Columns.Add("Status", 75, HorizontalAlignment.Left);
@@ -183,8 +185,6 @@ namespace TelraLin.Views
             System.Management.ObjectQuery query = new System.Management.ObjectQuery("Select DisplayName,Description,State, Started from WIN32_Service");
             System.Management.ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             System.Management.ManagementObjectCollection services = searcher.Get();
-            // Items are added to listView1 on every call, and the three columns are added again
-            // each time.
             foreach (ManagementObject service in services)
             {
                 ListViewItem item = new ListViewItem();

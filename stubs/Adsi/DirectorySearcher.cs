@@ -155,5 +155,12 @@ namespace System.DirectoryServices
 		{
 			return list.GetEnumerator();
 		}
+
+		/// <summary>
+		/// The results hold no connection of their own, so there is nothing to release.
+		/// </summary>
+		public void Dispose()
+		{
+		}
 	}
 }

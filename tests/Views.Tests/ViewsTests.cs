@@ -60,8 +60,8 @@ namespace TelraLin.Tests
 			view.Dock = DockStyle.Fill;
 			form.Controls.Add(view);
 			form.Show();
-			view.GO();
-			ListView list = (ListView)view.Controls[0];
+			// GO hands back the list that shows the services.
+			ListView list = view.GO();
 			Assert.Equal("Print Spooler|Started|Windows Time|Stopped|Task Scheduler|Started|", Rows(list));
 			Click(view, list, 0, "Stop");
 			Assert.Equal("Stopped", list.Items[0].SubItems[1].Text);
