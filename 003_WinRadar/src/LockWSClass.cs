@@ -60,12 +60,14 @@ namespace WinRadar
 			inputProcessMethod.SetPropertyValue("CommandLine", "rundll32 user32.dll,LockWorkStation" ); 
 			inputProcessMethod.SetPropertyValue("CurrentDirectory", "c:"); 
 
-			// The result of Create is only written to the console; a nonzero ReturnValue is not
-			// reported to the user.
+			// The result of Create is written to the console; a nonzero ReturnValue is also shown
+			// to the user, since the desktop was not locked.
 			ManagementBaseObject outMethod = myTestProcess.InvokeMethod("Create", inputProcessMethod, null); 
 			Console.WriteLine("Out parameters:"); 
 			Console.WriteLine("ProcessId: {0}",outMethod.GetPropertyValue("ProcessId"));
 			Console.WriteLine("ReturnValue: {0}", outMethod.GetPropertyValue("ReturnValue" ));
+			if(outMethod.GetPropertyValue("ReturnValue").ToString() != "0")
+				MessageBox.Show("Create failed with return code " + outMethod.GetPropertyValue("ReturnValue").ToString() + ".", dlgTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 			}
 			catch(Exception ex){

@@ -103,7 +103,7 @@ namespace WinRadar
 
 				IcmpPacket pingPacket = new IcmpPacket();
 				// Post-increment: the packet carries the old value, which is why replies are
-				// compared with intSequence - 1.
+				// compared with intSequence - 1, taken as a ushort so that it wraps with it.
 				if (!GetICMPPacket(pingPacket, intID, intSequence++, iPingBytes, rtxt))
 				{
 					riteLine("Error in Making Packet" + Environment.NewLine, rtxt);
@@ -158,7 +158,7 @@ namespace WinRadar
 
 					// A reply that is not ours ends the wait as a timeout rather than reading
 					// again.
-					if (intReceivedID != intID || intReceivedSeq != intSequence - 1)
+					if (intReceivedID != intID || intReceivedSeq != (ushort)(intSequence - 1))
 					{
 						riteLine("Request timed out.", rtxt);
 						bSucess = false;
@@ -280,7 +280,8 @@ namespace WinRadar
 			}
 
 			PacketSize = PingBytes + 8;
-			byte[] Buffer = new byte[PacketSize];
+			// An odd size gets one zero byte of padding, so the last word can be read whole.
+			byte[] Buffer = new byte[PacketSize + PacketSize % 2];
 			int serializedSize = 0;
 			serializedSize = Serialize(PingPacket, Buffer, PacketSize, PingBytes);
 			if (serializedSize == -1)

@@ -174,5 +174,20 @@ namespace TelraLin.Tests
 			Assert.NotNull(Item(Open(new HotFixForm("PC02", Ns, Dom), "lvHotFix"), "KB899591"));
 			Assert.Contains("WinRadar Logon", Seen());
 		}
+	
+		[Fact]
+		public void PingPacketWithAnOddPayloadGetsItsChecksum()
+		{
+			// The words summed include the packet's checksum: ones' complement all ones.
+			Type ping = typeof(WOL).Assembly.GetType("WinRadar.Ping");
+			object packet = Activator.CreateInstance(ping.GetNestedType("IcmpPacket"));
+			Assert.True((bool)ping.GetMethod("GetICMPPacket").Invoke(null, new object[] { packet, (ushort)7, (ushort)1, 33, new RichTextBox() }));
+			byte[] bytes = new byte[42];
+			ping.GetMethod("Serialize").Invoke(null, new object[] { packet, bytes, 41, 33 });
+			int sum = 0;
+			for (int i = 0; i < 42; i += 2) sum += BitConverter.ToUInt16(bytes, i);
+			while (sum > 0xFFFF) sum = (sum & 0xFFFF) + (sum >> 16);
+			Assert.Equal(0xFFFF, sum);
+		}
 	}
 }
