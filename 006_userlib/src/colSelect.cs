@@ -248,6 +248,7 @@ namespace userlib
 				// The restriction order is catalog, schema, table, column. A null entry means no
 				// restriction, so only the chosen table's columns come back.
 				sch = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[]{null , null, f.TableName,null });
+				conn.Close();
 				if(sch.Rows.Count != 0 )
 				{
 					foreach(DataRow r1 in sch.Rows)
@@ -316,6 +317,7 @@ namespace userlib
 					conn.Open();
 					DataSet ds = new DataSet();
 					da.Fill(ds);
+					conn.Close();
 					// The adapter names its first filled table "Table" by default.
 					foreach(DataRow r in ds.Tables["Table"].Rows)
 					{
