@@ -469,8 +469,8 @@ namespace userlib
 			try{
 				// Month and day are two digits each, so every date gives its own name; the file is
 				// opened for append, so runs on the same day share one file.
-				sw = new StreamWriter(LogDest + "update." + DateTime.Now.ToString("MM") + 
-					DateTime.Now.ToString("dd") + DateTime.Now.Year.ToString() + ".txt", true);
+				sw = new StreamWriter(LogDest + "update." + DateTime.Now.ToString("MMdd") + 
+					DateTime.Now.Year.ToString() + ".txt", true);
 				sw.WriteLine("<-------------------------- "+ DateTime.Now.TimeOfDay.ToString() + "-------------------------->");
 			}
 			catch (Exception e){
