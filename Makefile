@@ -15,4 +15,4 @@ test: build
 
 run: build
 	scripts/dc.sh start
-	scripts/with-env.sh mono 007_TelraLin/bin/Debug/net48/TelraLin.exe
+	scripts/with-env.sh mono TelraLin/bin/Debug/net48/TelraLin.exe
