@@ -296,7 +296,7 @@ namespace TelraLin.Menus
 			private void LogOffUser_Click(object sender, System.EventArgs e)
 			{
 				LogoffUser LogOff = new LogoffUser();
-				LogOff.LogOffNowA(mainEntry.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.GetForm());
+				LogOff.LogOffNow(mainEntry.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.GetForm());
 			}
 
 			private string GetDomain()

@@ -660,7 +660,7 @@ namespace TelraLin.Menus
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
 			LogoffUser logUser = new LogoffUser();
-			logUser.LogOffNowA(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.SourceControl.FindForm());
+			logUser.LogOffNow(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain(), this.SourceControl.FindForm());
 		}
 
 		private void ManageServices_Click(Object sender, EventArgs e)

@@ -14,7 +14,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.Label lblUser;
 		private System.Windows.Forms.Button btnOK;
@@ -61,14 +61,14 @@ namespace WinRadar
 		private void CurrentUserForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
 
 			try{
 				lblUser.Text = "No user is logged on to " + _machName + ".";
-				foreach(ManagementObject cs in NetworkConnection.Query(isConnect, "SELECT UserName FROM Win32_ComputerSystem"))
+				foreach(ManagementObject cs in NetworkConnection.Query(remoteScope, "SELECT UserName FROM Win32_ComputerSystem"))
 				{
 					if(Convert.ToString(cs["UserName"]) != "")
 						lblUser.Text = cs["UserName"] + " is logged on to " + _machName + ".";

@@ -14,7 +14,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.Label lblOS;
 		private System.Windows.Forms.ListView lvHotFix;
@@ -82,16 +82,16 @@ namespace WinRadar
 		private void HotFixForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
 
 			try{
-				foreach(ManagementObject os in NetworkConnection.Query(isConnect, "SELECT Caption, CSDVersion FROM Win32_OperatingSystem"))
+				foreach(ManagementObject os in NetworkConnection.Query(remoteScope, "SELECT Caption, CSDVersion FROM Win32_OperatingSystem"))
 					lblOS.Text = os["Caption"] + " " + os["CSDVersion"];
 
-				foreach(ManagementObject fix in NetworkConnection.Query(isConnect, "SELECT HotFixID, Description, InstalledOn FROM Win32_QuickFixEngineering"))
+				foreach(ManagementObject fix in NetworkConnection.Query(remoteScope, "SELECT HotFixID, Description, InstalledOn FROM Win32_QuickFixEngineering"))
 					lvHotFix.Items.Add(new ListViewItem(new string[] {Convert.ToString(fix["HotFixID"]),
 						Convert.ToString(fix["Description"]), Convert.ToString(fix["InstalledOn"])}));
 			}

@@ -15,7 +15,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.TextBox txtInfo;
 		private System.Windows.Forms.Button btnOK;
@@ -62,7 +62,7 @@ namespace WinRadar
 		private void IPInfoForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
@@ -70,7 +70,7 @@ namespace WinRadar
 			try{
 				string nl = System.Environment.NewLine;
 				string info = "";
-				foreach(ManagementObject nic in NetworkConnection.Query(isConnect, "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = TRUE"))
+				foreach(ManagementObject nic in NetworkConnection.Query(remoteScope, "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = TRUE"))
 				{
 					info += nic["Description"] + nl
 						+ "   MAC Address: " + nic["MACAddress"] + nl

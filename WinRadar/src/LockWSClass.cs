@@ -23,7 +23,7 @@ namespace WinRadar
 			this._domainName = domainName;
 		}
 
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		string _machName;
 		string _spaceName;
@@ -39,30 +39,26 @@ namespace WinRadar
 			NetworkConnection nc = new NetworkConnection();
 
 			// A null parent leaves any credential prompt without an owner window.
-			bool isConnected = nc.VerifyConnection(_machName, _spaceName, this._domainName, ref this.isConnect, null);
+			bool isConnected = nc.VerifyConnection(_machName, _spaceName, this._domainName, ref this.remoteScope, null);
 
 			if(isConnected != true)
 				return;
 
 				string commandName="Win32_Process";
 			
-				ManagementClass myTestProcess;
-				ManagementPath myManPath =new  ManagementPath(commandName);
-			
-					ManagementScope myConnection;
-			
-			myConnection = this.isConnect;
+				ManagementClass processClass;
+				ManagementPath processPath =new  ManagementPath(commandName);
 
-			myTestProcess = new ManagementClass(myConnection , myManPath ,null);
+			processClass = new ManagementClass(this.remoteScope , processPath ,null);
 
-			ManagementBaseObject inputProcessMethod = myTestProcess.GetMethodParameters("Create");
+			ManagementBaseObject inputProcessMethod = processClass.GetMethodParameters("Create");
 
 			inputProcessMethod.SetPropertyValue("CommandLine", "rundll32 user32.dll,LockWorkStation" ); 
 			inputProcessMethod.SetPropertyValue("CurrentDirectory", "c:"); 
 
 			// The result of Create is written to the console; a nonzero ReturnValue is also shown
 			// to the user, since the desktop was not locked.
-			ManagementBaseObject outMethod = myTestProcess.InvokeMethod("Create", inputProcessMethod, null); 
+			ManagementBaseObject outMethod = processClass.InvokeMethod("Create", inputProcessMethod, null); 
 			Console.WriteLine("Out parameters:"); 
 			Console.WriteLine("ProcessId: {0}",outMethod.GetPropertyValue("ProcessId"));
 			Console.WriteLine("ReturnValue: {0}", outMethod.GetPropertyValue("ReturnValue" ));

@@ -8,7 +8,7 @@ namespace WinRadar
 	{
 
 		string dlgTitle = "WinRadar Error";
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		public LogoffUser()
 		{
@@ -17,23 +17,23 @@ namespace WinRadar
 
 		/// <summary>
 		/// Connects through NetworkConnection, which may prompt for credentials, and keeps the
-		/// scope in isConnect. Errors are shown and return false.
+		/// scope in remoteScope. Errors are shown and return false.
 		/// </summary>
-		public bool LogOffNowA(string mName, string sName, string dName, Form parentForm){
+		public bool LogOffNow(string mName, string sName, string dName, Form parentForm){
 			
 			bool isConnected;
 
 			try{
 			NetworkConnection nc = new NetworkConnection();
 
-			isConnected = nc.VerifyConnection(mName, sName, dName, ref this.isConnect, parentForm);
+			isConnected = nc.VerifyConnection(mName, sName, dName, ref this.remoteScope, parentForm);
 
 
 			if(isConnected == false)
 				return false;
 
 
-			bool success = LogOffNowB(isConnect);
+			bool success = LogOffNow(remoteScope);
 
 			return success;
 			}
@@ -44,11 +44,11 @@ namespace WinRadar
 			}
 		}
 
-		public bool LogOffNowB(ManagementScope isConnect){
+		public bool LogOffNow(ManagementScope remoteScope){
 			try {
 				
 				ObjectQuery queryObject = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-				ManagementObjectSearcher searcher = new ManagementObjectSearcher(isConnect, queryObject);
+				ManagementObjectSearcher searcher = new ManagementObjectSearcher(remoteScope, queryObject);
 				ManagementObjectCollection opQuery = searcher.Get();
 				foreach (ManagementObject managementObject in opQuery)
 				{

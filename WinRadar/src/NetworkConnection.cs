@@ -25,20 +25,20 @@ namespace WinRadar
 		}
 
 		/// <summary>
-		/// quiet suppresses every message box and, through _verifyConn, also the credential prompt.
+		/// quiet suppresses every message box and, through _promptAndConnect, also the credential prompt.
 		/// </summary>
-		public bool VerifyConnection(string mName, string sName, string dName, ref ManagementScope isConnect, Form parentForm, bool quiet){
-			return _verifyConnection(mName, sName, dName, ref isConnect, parentForm, quiet);
+		public bool VerifyConnection(string mName, string sName, string dName, ref ManagementScope remoteScope, Form parentForm, bool quiet){
+			return _verifyConnection(mName, sName, dName, ref remoteScope, parentForm, quiet);
 		}
-		public bool VerifyConnection(string mName, string sName, string dName, ref ManagementScope isConnect, Form parentForm){
-			return _verifyConnection(mName, sName, dName, ref isConnect, parentForm, false);
+		public bool VerifyConnection(string mName, string sName, string dName, ref ManagementScope remoteScope, Form parentForm){
+			return _verifyConnection(mName, sName, dName, ref remoteScope, parentForm, false);
 		}
 
 		/// <summary>
 		/// Runs a WQL query on a scope that VerifyConnection connected.
 		/// </summary>
-		public static ManagementObjectCollection Query(ManagementScope isConnect, string wql){
-			return new ManagementObjectSearcher(isConnect, new ObjectQuery(wql)).Get();
+		public static ManagementObjectCollection Query(ManagementScope remoteScope, string wql){
+			return new ManagementObjectSearcher(remoteScope, new ObjectQuery(wql)).Get();
 		}
 
 		/// <summary>
@@ -58,7 +58,7 @@ namespace WinRadar
 			return false;
 		}
 
-		private bool _verifyConnection(string mName, string sName, string dName, ref ManagementScope isConnect, Form parentForm, bool quiet)
+		private bool _verifyConnection(string mName, string sName, string dName, ref ManagementScope remoteScope, Form parentForm, bool quiet)
 		{
 		
 
@@ -85,9 +85,9 @@ namespace WinRadar
 				scope.Connect();
 				if(scope.IsConnected)
 				{	
-					// isConnect is only replaced on success; on failure the caller's scope is left
+					// remoteScope is only replaced on success; on failure the caller's scope is left
 					// as it was.
-					isConnect = scope;
+					remoteScope = scope;
 					return true;
 				}
 				else
@@ -109,7 +109,7 @@ namespace WinRadar
 						return false;
 					}
 
-					bool retry = _verifyConn(mName, dName, ref isConnect, parentForm, _nameSpace, quiet);
+					bool retry = _promptAndConnect(mName, dName, ref remoteScope, parentForm, _nameSpace, quiet);
 					return retry;
 				}
 				else
@@ -126,7 +126,7 @@ namespace WinRadar
 			{ 
 
 				// Prompts even when stored credentials exist, unlike the AccessDenied branch.
-				bool retry = _verifyConn(mName, dName, ref isConnect, parentForm, _nameSpace, quiet);
+				bool retry = _promptAndConnect(mName, dName, ref remoteScope, parentForm, _nameSpace, quiet);
 				return retry;
 			}	
 		
@@ -148,7 +148,7 @@ namespace WinRadar
 		/// Allows up to three credential attempts. Credentials are stored only after a connection
 		/// succeeds.
 		/// </summary>
-		bool _verifyConn(string mName, string dName, ref ManagementScope isConnect, Form parentForm, string _nameSpace, bool quiet){
+		bool _promptAndConnect(string mName, string dName, ref ManagementScope remoteScope, Form parentForm, string _nameSpace, bool quiet){
 			
 			
 			string msg;
@@ -202,7 +202,7 @@ namespace WinRadar
 						{
 							_username = uPromptForm.pUserName;
 							_password = uPromptForm.pPassword;
-							isConnect = scope;
+							remoteScope = scope;
 							return true;
 						}
 					}

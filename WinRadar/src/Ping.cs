@@ -58,7 +58,7 @@ namespace WinRadar
 			}
 			catch (Exception)
 			{
-				riteLine("Unkown host " + strPingHost.ToString(), rtxt);
+				WriteLine("Unkown host " + strPingHost, rtxt);
 				return;
 			}
 
@@ -68,10 +68,10 @@ namespace WinRadar
 			ipHELocal = Dns.GetHostByName(Dns.GetHostName());
 			// This endpoint only seeds ReceiveFrom, which overwrites it with the reply's sender.
 			IPEndPoint sourceEP = new IPEndPoint(ipHELocal.AddressList[0], 0);
-			EndPoint iep1 = sourceEP;
+			EndPoint replyEP = sourceEP;
 
 			string strStatus = string.Format("\nPinging {0} [{1}] with {2} bytes of data:\n", strPingHost, RecvEP.Address.ToString(), iPingBytes);
-			riteLine(strStatus, rtxt);
+			WriteLine(strStatus, rtxt);
 			if (lngPingCount == 0)
 			{
 				infinite = true;
@@ -86,7 +86,7 @@ namespace WinRadar
 			bool sendNext;
 			do
 			{
-				bool bSucess = false;
+				bool bSuccess = false;
 				// Creating a raw ICMP socket on Windows normally needs administrator rights.
 				Socket objSocket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
 
@@ -106,18 +106,17 @@ namespace WinRadar
 				// compared with intSequence - 1, taken as a ushort so that it wraps with it.
 				if (!GetICMPPacket(pingPacket, intID, intSequence++, iPingBytes, rtxt))
 				{
-					riteLine("Error in Making Packet" + Environment.NewLine, rtxt);
+					WriteLine("Error in Making Packet" + Environment.NewLine, rtxt);
 					return;
 				}
 
 				// 8-byte ICMP header plus payload; 32 data bytes give 40.
 				int iPacketSize = iPingBytes + 8;
 				byte[] bytSend = new byte[iPacketSize];
-				nBytes = 0;
 				nBytes = Serialize(pingPacket, bytSend, iPacketSize, iPingBytes);
 				if (nBytes == -1)
 				{
-					riteLine("Error in Making Packet", rtxt);
+					WriteLine("Error in Making Packet", rtxt);
 					return;
 				}
 
@@ -125,22 +124,22 @@ namespace WinRadar
 				nBytes = objSocket.SendTo(bytSend, iPacketSize, SocketFlags.None, ep);
 				if (nBytes == SOCKET_ERROR)
 				{
-					riteLine("Socket Error cannot Send Packet", rtxt);
+					WriteLine("Socket Error cannot Send Packet", rtxt);
 				}
 
 				//Get Reply
 				nBytes = 0;
 				int nStatus;
-				while (!bSucess)
+				while (!bSuccess)
 				{
 					try
 					{
-						nBytes = objSocket.ReceiveFrom(ReceiveBuffer, 65535, SocketFlags.None, ref iep1);
+						nBytes = objSocket.ReceiveFrom(ReceiveBuffer, 65535, SocketFlags.None, ref replyEP);
 					}
 					catch
 					{
-						riteLine("Request timed out.", rtxt);
-						bSucess = false;
+						WriteLine("Request timed out.", rtxt);
+						bSuccess = false;
 						break;
 					}
 
@@ -160,26 +159,26 @@ namespace WinRadar
 					// again.
 					if (intReceivedID != intID || intReceivedSeq != (ushort)(intSequence - 1))
 					{
-						riteLine("Request timed out.", rtxt);
-						bSucess = false;
+						WriteLine("Request timed out.", rtxt);
+						bSuccess = false;
 						break;
 					}
 
 					if (nBytes == SOCKET_ERROR)
 					{
-						riteLine("Host not Responding", rtxt);
-						bSucess = false;
+						WriteLine("Host not Responding", rtxt);
+						bSuccess = false;
 						break;
 					}
 					if (nBytes > 0)
 					{
-						bSucess = true;
+						bSuccess = true;
 						nElapsed = Environment.TickCount - nTick;
 						//Check timeout
 						if (nElapsed > lngPingTimeout)
 						{
-							riteLine("Request timed out.", rtxt);
-							bSucess = false;
+							WriteLine("Request timed out.", rtxt);
+							bSuccess = false;
 							Thread.Sleep(TimeSpan.FromMilliseconds(1000));
 							break;
 						}
@@ -188,11 +187,11 @@ namespace WinRadar
 						{
 							// 28 = 20-byte IP header + 8-byte ICMP header, leaving the payload
 							// size.
-							riteLine(string.Format("Reply from {0}: bytes: {1} time:<10ms ({2})", RecvEP.Address.ToString(), nBytes - 28, intReceivedSeq), rtxt);
+							WriteLine(string.Format("Reply from {0}: bytes: {1} time:<10ms ({2})", RecvEP.Address.ToString(), nBytes - 28, intReceivedSeq), rtxt);
 							break;
 						}
 
-						riteLine(string.Format("Reply from {0}: bytes: {1} time: {2}ms ({3})", RecvEP.Address.ToString(), nBytes - 28, nElapsed, intReceivedSeq), rtxt);
+						WriteLine(string.Format("Reply from {0}: bytes: {1} time: {2}ms ({3})", RecvEP.Address.ToString(), nBytes - 28, nElapsed, intReceivedSeq), rtxt);
 						break;
 					}
 				}
@@ -200,7 +199,7 @@ namespace WinRadar
 				sendNext = false;
 				if (!_halt)
 				{
-					if (bSucess)
+					if (bSuccess)
 					{
 						TotalReceived++;
 						TotalMS += nElapsed;
@@ -219,7 +218,7 @@ namespace WinRadar
 
 					// Pause one second between replies only while more pings remain; timeouts have
 					// already waited out lngPingTimeout.
-					if (bSucess & (infinite | nSent < lngPingCount))
+					if (bSuccess & (infinite | nSent < lngPingCount))
 					{
 						Thread.Sleep(TimeSpan.FromMilliseconds(1000));
 					}
@@ -234,29 +233,29 @@ namespace WinRadar
 			Application.DoEvents();
 			if (_halt)
 			{
-				riteLine("User cancelled.", rtxt);
+				WriteLine("User cancelled.", rtxt);
 			}
 
 			rtxt.Text = rtxt.Text + string.Format("\nPing statistics for {0}", RecvEP.Address.ToString());
 			// Avoid dividing by zero when nothing was sent.
 			if (TotalSent == 0)
 			{
-				riteLine(string.Format("    Packets: Sent = {0}, Received = {1}, Lost = {2} ({3}% loss),", TotalSent, TotalReceived, TotalSent - TotalReceived, 0), rtxt);
+				WriteLine(string.Format("    Packets: Sent = {0}, Received = {1}, Lost = {2} ({3}% loss),", TotalSent, TotalReceived, TotalSent - TotalReceived, 0), rtxt);
 			}
 			else
 			{
-				riteLine(string.Format("    Packets: Sent = {0}, Received = {1}, Lost = {2} ({3}% loss),", TotalSent, TotalReceived, TotalSent - TotalReceived, (double)(TotalSent - TotalReceived) / (double)TotalSent * 100), rtxt);
+				WriteLine(string.Format("    Packets: Sent = {0}, Received = {1}, Lost = {2} ({3}% loss),", TotalSent, TotalReceived, TotalSent - TotalReceived, (double)(TotalSent - TotalReceived) / (double)TotalSent * 100), rtxt);
 			}
-			riteLine("Approximate round trip times in milli-seconds:", rtxt);
+			WriteLine("Approximate round trip times in milli-seconds:", rtxt);
 			// With no replies MinMS and MaxMS still hold int.MaxValue/MinValue, so zeros are
 			// printed instead.
 			if (TotalReceived == 0)
 			{
-				riteLine(string.Format("    Minimum = {0}ms, Maximum =  {1}ms, Average =  {2}ms", 0, 0, 0), rtxt);
+				WriteLine(string.Format("    Minimum = {0}ms, Maximum =  {1}ms, Average =  {2}ms", 0, 0, 0), rtxt);
 			}
 			else
 			{
-				riteLine(string.Format("    Minimum = {0}ms, Maximum =  {1}ms, Average =  {2}ms", MinMS, MaxMS, (int)(TotalMS / TotalReceived)), rtxt);
+				WriteLine(string.Format("    Minimum = {0}ms, Maximum =  {1}ms, Average =  {2}ms", MinMS, MaxMS, (int)(TotalMS / TotalReceived)), rtxt);
 			}
 		}
 
@@ -269,7 +268,7 @@ namespace WinRadar
 			int PacketSize = 0;
 			PingPacket.Type = ICMP_ECHO;
 			PingPacket.SubCode = 0;
-			PingPacket.CheckSum = ushort.Parse("0");
+			PingPacket.CheckSum = 0;
 			PingPacket.Identifier = Identifier;
 			PingPacket.SequenceNumber = SequenceNumber;
 			PingPacket.Data = new byte[PingBytes];
@@ -282,26 +281,25 @@ namespace WinRadar
 			PacketSize = PingBytes + 8;
 			// An odd size gets one zero byte of padding, so the last word can be read whole.
 			byte[] Buffer = new byte[PacketSize + PacketSize % 2];
-			int serializedSize = 0;
-			serializedSize = Serialize(PingPacket, Buffer, PacketSize, PingBytes);
+			int serializedSize = Serialize(PingPacket, Buffer, PacketSize, PingBytes);
 			if (serializedSize == -1)
 			{
-				riteLine("Error in Making Packet", rtxt);
+				WriteLine("Error in Making Packet", rtxt);
 				return false;
 			}
 			// Number of 16-bit words, rounded up: 40 bytes give 20.
-			ushort[] uintBuffer = new ushort[Convert.ToInt32(Math.Ceiling(Convert.ToDouble(serializedSize) / 2))];
-			int i1 = 0;
+			ushort[] words = new ushort[Convert.ToInt32(Math.Ceiling(Convert.ToDouble(serializedSize) / 2))];
+			int offset = 0;
 
-			for (i = 0; i < uintBuffer.Length; i++)
+			for (i = 0; i < words.Length; i++)
 			{
 				// Words are read in host byte order, the same order Serialize uses, so the ones'
 				// complement sum lands back in the right byte order.
-				uintBuffer[i] = BitConverter.ToUInt16(Buffer, i1);
-				i1 += 2;
+				words[i] = BitConverter.ToUInt16(Buffer, offset);
+				offset += 2;
 			}
 
-			PingPacket.CheckSum = CheckSum(uintBuffer);
+			PingPacket.CheckSum = CheckSum(words);
 			return true;
 		}
 
@@ -311,7 +309,6 @@ namespace WinRadar
 		/// </summary>
 		public static int Serialize(IcmpPacket ThisPacket, byte[] Buffer, int PacketSize, int PingData)
 		{
-			int Index = 0;
 			int i = 0;
 			byte[] bytType = new byte[1];
 			bytType[0] = ThisPacket.Type;
@@ -345,13 +342,10 @@ namespace WinRadar
 
 			if (i != PacketSize)
 			{
-				Index = -1;
-				return Index;
+				return -1;
 			}
 
-			Index = i;
-
-			return Index;
+			return i;
 		}
 
 		/// <summary>
@@ -360,22 +354,22 @@ namespace WinRadar
 		/// </summary>
 		public static ushort CheckSum(ushort[] BufferToChecksum)
 		{
-			int Buffer = 0;
+			int sum = 0;
 			for (uint index = 0; index < BufferToChecksum.Length; index++)
 			{
-				Buffer += Convert.ToInt32(BufferToChecksum[index]);
+				sum += Convert.ToInt32(BufferToChecksum[index]);
 			}
 			// Folds carries back in twice: 0x1FFFE becomes 0xFFFE + 1 = 0xFFFF, and the complement
 			// is then 0x0000.
-			Buffer = (Buffer >> 16) + (Buffer & 65535);
-			Buffer += (Buffer >> 16);
-			return (ushort)~Buffer;
+			sum = (sum >> 16) + (sum & 65535);
+			sum += (sum >> 16);
+			return (ushort)~sum;
 		}
 
 		/// <summary>
 		/// Appends a line and repaints straight away, because the ping loop holds the UI thread.
 		/// </summary>
-		private static void riteLine(string s, RichTextBox r)
+		private static void WriteLine(string s, RichTextBox r)
 		{
 			r.Text = r.Text + s + Environment.NewLine;
 			r.SelectionStart = r.TextLength;

@@ -15,7 +15,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.ListView lvProc;
 		private System.Windows.Forms.ColumnHeader colName;
@@ -86,7 +86,7 @@ namespace WinRadar
 		private void ProcTermForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
@@ -115,7 +115,7 @@ namespace WinRadar
 		{
 			try{
 				lvProc.Items.Clear();
-				foreach(ManagementObject proc in NetworkConnection.Query(isConnect, "SELECT * FROM Win32_Process"))
+				foreach(ManagementObject proc in NetworkConnection.Query(remoteScope, "SELECT * FROM Win32_Process"))
 				{
 					string started = Convert.ToString(proc["CreationDate"]);
 					if(started != "")

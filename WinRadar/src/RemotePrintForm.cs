@@ -15,7 +15,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.ListView lvPrinters;
 		private System.Windows.Forms.ColumnHeader colName;
@@ -99,7 +99,7 @@ namespace WinRadar
 		private void RemotePrintForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
@@ -127,7 +127,7 @@ namespace WinRadar
 		{
 			try{
 				lvPrinters.Items.Clear();
-				foreach(ManagementObject printer in NetworkConnection.Query(isConnect, "SELECT * FROM Win32_Printer"))
+				foreach(ManagementObject printer in NetworkConnection.Query(remoteScope, "SELECT * FROM Win32_Printer"))
 				{
 					// Bit 1 of PrinterState marks a paused printer.
 					string status = Convert.ToString(printer["Status"]);

@@ -14,7 +14,7 @@ namespace WinRadar
 		string dlgTitle = "WinRadar Shutdown Error";
 		string _machName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.RadioButton rbLogOff;
 		private System.Windows.Forms.RadioButton rbShutdown;
@@ -106,11 +106,11 @@ namespace WinRadar
 				flags += 4;
 
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, "\\root\\cimv2", _domainName, ref this.isConnect, this) != true)
+			if(nc.VerifyConnection(_machName, "\\root\\cimv2", _domainName, ref this.remoteScope, this) != true)
 				return;
 
 			try{
-				foreach(ManagementObject os in NetworkConnection.Query(isConnect, "SELECT * FROM Win32_OperatingSystem"))
+				foreach(ManagementObject os in NetworkConnection.Query(remoteScope, "SELECT * FROM Win32_OperatingSystem"))
 				{
 					if(NetworkConnection.Invoke(os, "Win32Shutdown", new string[] {flags.ToString(), "0"}, dlgTitle) != true)
 						return;

@@ -15,7 +15,7 @@ namespace WinRadar
 		string _machName;
 		string _spaceName;
 		string _domainName;
-		ManagementScope isConnect = new ManagementScope();
+		ManagementScope remoteScope = new ManagementScope();
 
 		private System.Windows.Forms.ListView lvProducts;
 		private System.Windows.Forms.ColumnHeader colName;
@@ -85,7 +85,7 @@ namespace WinRadar
 		private void UninstallerForm_Load(object sender, System.EventArgs e)
 		{
 			NetworkConnection nc = new NetworkConnection();
-			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.isConnect, this) != true){
+			if(nc.VerifyConnection(_machName, _spaceName, _domainName, ref this.remoteScope, this) != true){
 				this.Close();
 				return;
 			}
@@ -113,7 +113,7 @@ namespace WinRadar
 		{
 			try{
 				lvProducts.Items.Clear();
-				foreach(ManagementObject product in NetworkConnection.Query(isConnect, "SELECT * FROM Win32_Product"))
+				foreach(ManagementObject product in NetworkConnection.Query(remoteScope, "SELECT * FROM Win32_Product"))
 				{
 					ListViewItem item = new ListViewItem(new string[] {Convert.ToString(product["Name"]),
 						Convert.ToString(product["Version"]), Convert.ToString(product["Vendor"])});

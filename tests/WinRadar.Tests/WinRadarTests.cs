@@ -138,7 +138,7 @@ namespace TelraLin.Tests
 		[Fact]
 		public void LogOffUser()
 		{
-			Assert.True(new LogoffUser().LogOffNowA("PC02", Ns, Dom, null));
+			Assert.True(new LogoffUser().LogOffNow("PC02", Ns, Dom, null));
 		}
 
 		[Fact]
