@@ -67,18 +67,18 @@ namespace TelraLin.Menus
 				contextMenu.ViewChanged += new ViewChangedHandler(contextMenu_ViewChanged);
 
 				//  Add File menu
-				System.Windows.Forms.MenuItem t2;
-				t2 = new System.Windows.Forms.MenuItem("File");
-				t2.MenuItems.Add("Exit", new System.EventHandler(this.Exit_Click));
-				MenuItems.Add(0,t2);
+				System.Windows.Forms.MenuItem fileMenu;
+				fileMenu = new System.Windows.Forms.MenuItem("File");
+				fileMenu.MenuItems.Add("Exit", new System.EventHandler(this.Exit_Click));
+				MenuItems.Add(0,fileMenu);
 				
 				//  Add Tools menu
 				toolsMenu = new System.Windows.Forms.MenuItem("Tools");
 				MenuItems.Add(1,toolsMenu);
 
 				//  Add (mostly view) context menu
-				System.Windows.Forms.MenuItem cm = contextMenu.ReturnViewMenu();
-				MenuItems.Add(2,cm);
+				System.Windows.Forms.MenuItem viewMenu = contextMenu.ReturnViewMenu();
+				MenuItems.Add(2,viewMenu);
 				
 				//  Add Help menu
 				helpMenu.Text = "Help";
@@ -120,8 +120,8 @@ namespace TelraLin.Menus
 			//  fired off.
 			private void Exit_Click(object sender, System.EventArgs e)
 			{
-				Form SC = (Form)SourceControl_;
-				SC.Close();
+				Form parentForm = (Form)SourceControl_;
+				parentForm.Close();
 			}
 
 			private void ChangeDom_Click(object sender, System.EventArgs e)
@@ -174,11 +174,11 @@ namespace TelraLin.Menus
 				System.Windows.Forms.MenuItem BUU = new System.Windows.Forms.MenuItem("Bulk User Update",new System.EventHandler(this.BulkUser_Click));
 				toolsMenu.MenuItems.Add(BUU);
 				toolsMenu.MenuItems.Add("-");
-				System.Windows.Forms.MenuItem WD = new System.Windows.Forms.MenuItem("Shutdown",new System.EventHandler(this.ShutDown_Click));
+				System.Windows.Forms.MenuItem ShutDown = new System.Windows.Forms.MenuItem("Shutdown",new System.EventHandler(this.ShutDown_Click));
 				// Every computer action below is enabled only when the focused object's schema
 				// class is "computer".
-				WD.Enabled = IsAComp;
-				toolsMenu.MenuItems.Add(WD);
+				ShutDown.Enabled = IsAComp;
+				toolsMenu.MenuItems.Add(ShutDown);
 				System.Windows.Forms.MenuItem WOL = new System.Windows.Forms.MenuItem("Wake On Lan",new System.EventHandler(this.WOL_Click));
 				WOL.Enabled = IsAComp;
 				toolsMenu.MenuItems.Add(WOL);

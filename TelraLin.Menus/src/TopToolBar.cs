@@ -152,7 +152,6 @@ namespace TelraLin.Menus
 			private void RefreshClick()
 			{
 				OnRefreshClicked(new System.EventArgs());
-				return;
 			}
 			/// <summary>
 			/// Deletes with DeleteTree, which also removes every child object. In the list view
@@ -204,20 +203,20 @@ namespace TelraLin.Menus
 			/// </summary>
 			public void DisableEnableButtons(DirectoryEntry clickedEntry)
 			{
-				foreach (ToolBarButton tn in Buttons)
+				foreach (ToolBarButton button in Buttons)
 				{
 					if(clickedEntry.Properties["isCriticalSystemObject"].Contains(true))
 					{
-						if(tn.Tag.ToString() == "delete")
+						if(button.Tag.ToString() == "delete")
 						{
-							tn.Enabled = false;
+							button.Enabled = false;
 						}
 					}
 					else
 					{
-						if(tn.Tag.ToString() == "delete")
+						if(button.Tag.ToString() == "delete")
 						{
-							tn.Enabled = true;
+							button.Enabled = true;
 						}
 					}
 					// allowedChildClasses is computed by the directory, so it has to be asked for
@@ -226,44 +225,44 @@ namespace TelraLin.Menus
 					clickedEntry.RefreshCache(new string[]{"allowedChildClasses"});
 					if(!clickedEntry.Properties["allowedChildClasses"].Contains("user"))
 					{
-						if(tn.Tag.ToString() == "newuser")
+						if(button.Tag.ToString() == "newuser")
 						{
-							tn.Enabled = false;
+							button.Enabled = false;
 						}
 					}
 					else
 					{
-						if(tn.Tag.ToString() == "newuser")
+						if(button.Tag.ToString() == "newuser")
 						{
-							tn.Enabled = true;
+							button.Enabled = true;
 						}
 					}
 					if(!clickedEntry.Properties["allowedChildClasses"].Contains("group"))
 					{
-						if(tn.Tag.ToString() == "newgroup")
+						if(button.Tag.ToString() == "newgroup")
 						{
-							tn.Enabled = false;
+							button.Enabled = false;
 						}
 					}
 					else
 					{
-						if(tn.Tag.ToString() == "newgroup")
+						if(button.Tag.ToString() == "newgroup")
 						{
-							tn.Enabled = true;
+							button.Enabled = true;
 						}
 					}
 					if(!clickedEntry.Properties["allowedChildClasses"].Contains("organizationalUnit"))
 					{
-						if(tn.Tag.ToString() == "newou")
+						if(button.Tag.ToString() == "newou")
 						{
-							tn.Enabled = false;
+							button.Enabled = false;
 						}
 					}
 					else
 					{
-						if(tn.Tag.ToString() == "newou")
+						if(button.Tag.ToString() == "newou")
 						{
-							tn.Enabled = true;
+							button.Enabled = true;
 						}
 					}
 				}
@@ -273,23 +272,23 @@ namespace TelraLin.Menus
 			/// Back needs an index above 0 and Forward an index below the last entry; with one
 			/// entry or none, both are disabled. E.g. with 3 entries at index 1, both are enabled.
 			/// </summary>
-			public void DisableEnableHistoryButtons(ArrayList TreeHistory_, int TreeHistoryIndex_)
+			public void DisableEnableHistoryButtons(ArrayList TreeHistory, int TreeHistoryIndex)
 			{
 				// Placeholders stand in if a Tag is not found, so the Enabled writes below always
 				// have a target.
 				ToolBarButton forwardButton = new ToolBarButton();
 				ToolBarButton backButton = new ToolBarButton();
-				foreach (ToolBarButton tn in Buttons)
+				foreach (ToolBarButton button in Buttons)
 				{
-					if(tn.Tag.ToString() == "forward")
+					if(button.Tag.ToString() == "forward")
 					{
-						forwardButton = tn;
+						forwardButton = button;
 					}
-					if(tn.Tag.ToString() == "back"){
-						backButton = tn;
+					if(button.Tag.ToString() == "back"){
+						backButton = button;
 					}
 				}
-				if( TreeHistory_.Count > 1 && TreeHistoryIndex_ > 0 )
+				if( TreeHistory.Count > 1 && TreeHistoryIndex > 0 )
 				{
 					backButton.Enabled = true;
 				}
@@ -298,7 +297,7 @@ namespace TelraLin.Menus
 					backButton.Enabled = false;
 				}
 				
-				if( TreeHistory_.Count > 1 && TreeHistoryIndex_ < TreeHistory_.Count-1 )
+				if( TreeHistory.Count > 1 && TreeHistoryIndex < TreeHistory.Count-1 )
 				{
 					forwardButton.Enabled = true;
 				}

@@ -123,18 +123,18 @@ namespace TelraLin.Menus
 				TreeView DomainTreeView = (TreeView)this.SourceControl;
 				objEntArray.Add(new DirectoryEntry(DomainTreeView.SelectedNode.Tag.ToString(), null, null, AuthenticationTypes.Secure));
 			}
-			MoveDialog drivesFrm = new MoveDialog(objEntArray);
+			MoveDialog moveDialog = new MoveDialog(objEntArray);
 			DirectoryEntry rootDe = new DirectoryEntry("", null, null, AuthenticationTypes.Secure);
-			drivesFrm.RootEntry = rootDe;
-			drivesFrm.AdvView = false;
-			if(drivesFrm.ShowDialog() == DialogResult.OK)
+			moveDialog.RootEntry = rootDe;
+			moveDialog.AdvView = false;
+			if(moveDialog.ShowDialog() == DialogResult.OK)
 			{
 				// Only a tree move records the moved node's path in TreeNodeMoved, taken from the
 				// first and only entry. A list move leaves it unchanged.
 				if(this.SourceControl.GetType().ToString() == "System.Windows.Forms.TreeView")
 				{
 					DirectoryEntry childEnt = (DirectoryEntry)objEntArray[0];
-					TreeNodeMoved_ = childEnt.Path.ToString();
+					TreeNodeMoved_ = childEnt.Path;
 				} 
 				OnObjectAltered(new ObjectAlteredEventArgs(this.SourceControl, GetTag()));
 			}
@@ -183,8 +183,8 @@ namespace TelraLin.Menus
 			}
 			// The computer's cn serves as the remote machine name, paired with the dotted domain
 			// and the WMI namespace "\root\cimv2".
-			UninstallerForm okForm = new UninstallerForm(computerObject.Properties["cn"].Value.ToString(), GetDomain(), "\\root\\cimv2");
-			okForm.Show();
+			UninstallerForm form = new UninstallerForm(computerObject.Properties["cn"].Value.ToString(), GetDomain(), "\\root\\cimv2");
+			form.Show();
 		}
 
 		private void Enable_Click(Object sender, EventArgs e)
@@ -365,7 +365,7 @@ namespace TelraLin.Menus
 							DirectoryEntry delEntry = new DirectoryEntry(deleteItem.Tag.ToString(), null, null, AuthenticationTypes.Secure);
 							delEntry.DeleteTree();
 						}
-                     OnObjectAltered(new Menus.ObjectAlteredEventArgs(this.SourceControl, DomainListView.Tag.ToString()));
+						OnObjectAltered(new ObjectAlteredEventArgs(this.SourceControl, DomainListView.Tag.ToString()));
 					}
 					catch(Exception ex)
 					{
@@ -430,7 +430,7 @@ namespace TelraLin.Menus
 				{
 					Type type = GetType();
 					PropertyInstance = System.Runtime.InteropServices.Marshal.GetHINSTANCE(type.Module);
-					PropertyTag = adObject.Path.ToString();
+					PropertyTag = adObject.Path;
 
 					// The native property sheet runs on its own STA background thread, so the
 					// menu's UI thread is not blocked while it is open. Being a background thread,
@@ -547,8 +547,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			HotFixForm okForm = new HotFixForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
-			okForm.Show();
+			HotFixForm form = new HotFixForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
+			form.Show();
 		}
 
 		private void IPInfo_Click(Object sender, EventArgs e)
@@ -561,8 +561,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			IPInfoForm okForm = new IPInfoForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
-			okForm.Show();
+			IPInfoForm form = new IPInfoForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
+			form.Show();
 		}
 
 		private void Process_Click(Object sender, EventArgs e)
@@ -575,8 +575,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			ProcTermForm okForm = new ProcTermForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
-			okForm.Show();
+			ProcTermForm form = new ProcTermForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
+			form.Show();
 		}
 
 		private void Printer_Click(Object sender, EventArgs e)
@@ -589,8 +589,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			RemotePrintForm okForm = new RemotePrintForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
-			okForm.Show();
+			RemotePrintForm form = new RemotePrintForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
+			form.Show();
 		}
 
 		private void Lock_Click(Object sender, EventArgs e)
@@ -617,8 +617,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			CurrentUserForm okForm = new CurrentUserForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
-			okForm.Show();
+			CurrentUserForm form = new CurrentUserForm(computerObject.Properties["cn"].Value.ToString(), "\\root\\cimv2", GetDomain());
+			form.Show();
 		}
 
 		private void WOL_Click(Object sender, EventArgs e)
@@ -645,8 +645,8 @@ namespace TelraLin.Menus
 				
 				computerObject = new DirectoryEntry(DomainListView.SelectedItems[0].Tag.ToString(), null, null, AuthenticationTypes.Secure);
 			}
-			ShutdownForm okForm = new ShutdownForm(computerObject.Properties["cn"].Value.ToString(), GetDomain());
-			okForm.Show();
+			ShutdownForm form = new ShutdownForm(computerObject.Properties["cn"].Value.ToString(), GetDomain());
+			form.Show();
 		}
 
 		private void LogOffUser_Click(Object sender, EventArgs e)
@@ -693,17 +693,17 @@ namespace TelraLin.Menus
 			{
 				// After a rename the object's path changes. The item's tag is updated so later
 				// actions bind to the new path.
-				DomainListView.Items[e.Item].Tag = adObject.Path.ToString();
+				DomainListView.Items[e.Item].Tag = adObject.Path;
 			}
 		}
 
 		#region Menu Creation
 		private void GenerateCommonMenu()
 		{
-			ListView MDIChild = (ListView)this.SourceControl;
+			ListView DomainListView = (ListView)this.SourceControl;
 			// The container menu is built only when nothing is selected. With several items
 			// selected the menu offers what acts on all of them: Move and Delete.
-			if(MDIChild.SelectedItems.Count == 0)
+			if(DomainListView.SelectedItems.Count == 0)
 			{
 			
 				MenuItem viewMenu = ReturnViewMenu();
@@ -985,18 +985,17 @@ namespace TelraLin.Menus
 		{
 			// With no single object selected, the ListView's own Tag holds the container.
 			DirectoryEntry objEnt = new DirectoryEntry(GetTag() != null ? GetTag() : this.SourceControl.Tag.ToString(), null, null, AuthenticationTypes.Secure);
-			DirectoryEntry ent = objEnt;
 			// Loads only allowedChildClasses, the classes the schema allows under this object. The
 			// New submenu lists just the kinds this menu can create.
-			ent.RefreshCache(new string[] {"allowedChildClasses"});
+			objEnt.RefreshCache(new string[] {"allowedChildClasses"});
 
 			MenuItem newObject = new MenuItem();
 			newObject.Text = "New";
-			foreach(string allChild in ent.Properties["allowedChildClasses"])
+			foreach(string childClass in objEnt.Properties["allowedChildClasses"])
 			{
 				// The class names are matched without regard to case. Allowed classes this menu
 				// cannot create are skipped.
-				switch(allChild.ToUpper())
+				switch(childClass.ToUpper())
 				{
 					case "INETORGPERSON" :
 						newObject.MenuItems.Add("InetOrgPerson", new EventHandler(InetOrgPerson_Click));
