@@ -67,7 +67,7 @@ namespace TelraLin.Views
         /// <summary>
         /// Backing delegate for the AfterSelect event's custom add and remove accessors.
         /// </summary>
-        private AfterSelectHandler a;
+        private AfterSelectHandler afterSelect;
         StatusBarPanel statListPanel = new StatusBarPanel();
         private string sortorder = "asc";
         DirectoryEntry Path_ = null;
@@ -78,20 +78,20 @@ namespace TelraLin.Views
         {
             add
             {
-                a += value;
+                afterSelect += value;
             }
 
             remove
             {
-                a -= value;
+                afterSelect -= value;
             }
         }
 
         protected virtual void OnAfterSelect ( System.EventArgs e )
         {
-            if (a != null)
+            if (afterSelect != null)
             {
-                a(this, e);
+                afterSelect(this, e);
             }
         }
 
@@ -247,13 +247,13 @@ namespace TelraLin.Views
             LstDomain.Items.Clear();
             // The container's ADsPath is kept in Tag so the parameterless BuildList can rebuild
             // the same container later.
-            LstDomain.Tag = DirectoryTree.Path.ToString();
+            LstDomain.Tag = DirectoryTree.Path;
 
             /**
             * Get the child items based using the directory searcher
             **/
             DirectorySearcher ds = new DirectorySearcher();
-            ds.SearchRoot = (DirectoryEntry)DirectoryTree;
+            ds.SearchRoot = DirectoryTree;
             // Caps the number of returned children; the directory server may still apply its own
             // lower limit.
             ds.SizeLimit = 99999;
@@ -281,14 +281,14 @@ namespace TelraLin.Views
                     item.Tag = child.Path;
                     // Throws when the child has no name; the catch below then skips that child.
                     item.Text = child.Properties["name"].Value.ToString();
-                    if (child.SchemaClassName.ToString().Equals("user")
-                    || child.SchemaClassName.ToString().Equals("inetOrgPerson"))
+                    if (child.SchemaClassName.Equals("user")
+                    || child.SchemaClassName.Equals("inetOrgPerson"))
                     {
                         // 0x0002 is the account-disabled bit of userAccountControl. For example,
                         // 514 has it set and 512 does not. The cast throws if the attribute is
                         // absent, and the child is then skipped.
-                        int IsDisabled = (int)child.Properties["userAccountControl"].Value;
-                        if ((IsDisabled & 0x0002) != 0)
+                        int userAccountControl = (int)child.Properties["userAccountControl"].Value;
+                        if ((userAccountControl & 0x0002) != 0)
                         {
                             item.ImageIndex = ImageLibrary.ImageIndex("usrdis", ImageLibrary.frmMainImages());
                         }
@@ -299,8 +299,8 @@ namespace TelraLin.Views
                     }
                     else if (child.SchemaClassName == "computer")
                     {
-                        int IsDisabled = (int)child.Properties["userAccountControl"].Value;
-                        if ((IsDisabled & 0x0002) != 0)
+                        int userAccountControl = (int)child.Properties["userAccountControl"].Value;
+                        if ((userAccountControl & 0x0002) != 0)
                         {
                             item.ImageIndex = ImageLibrary.ImageIndex("disablecomp", ImageLibrary.frmMainImages());
                         }
@@ -317,7 +317,7 @@ namespace TelraLin.Views
                     // every row has three columns for the sort comparer.
                     if (child.SchemaClassName != null)
                     {
-                        item.SubItems.Add(child.SchemaClassName.ToString());
+                        item.SubItems.Add(child.SchemaClassName);
                     }
                     else
                     {
@@ -462,7 +462,7 @@ namespace TelraLin.Views
                     DirectoryEntry child = new DirectoryEntry(item.Tag.ToString(), null, null, AuthenticationTypes.Secure);
                     // The whole drag is cancelled if any selected object is marked as a critical
                     // system object.
-                    if(child.Properties["isCriticalSystemObject"].Contains((object)true))
+                    if(child.Properties["isCriticalSystemObject"].Contains(true))
                     {
                             return;
                     }

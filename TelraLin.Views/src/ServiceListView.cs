@@ -49,7 +49,7 @@ namespace TelraLin.Views
             InitializeComponent();
             this.listView1.MouseUp += new MouseEventHandler(listView1_MouseUp);
             tbStart.Text = "Start";
-            tbStart.Click += new EventHandler(tbStart_Click);
+            tbStart.Click += new EventHandler(tbService_Click);
             tbStart.Enabled = false;
             this.toolBar1.Controls.Add(tbStart);
 
@@ -58,14 +58,14 @@ namespace TelraLin.Views
             Point p = new Point(80, 0);
             tbRestart.Location = p;
             // All three buttons share one click handler.
-            tbRestart.Click += new EventHandler(tbStart_Click);
+            tbRestart.Click += new EventHandler(tbService_Click);
             this.toolBar1.Controls.Add(tbRestart);
 
             tbStop.Text = "Stop";
             tbStop.Enabled = false;
             p = new Point(160, 0);
             tbStop.Location = p;
-            tbStop.Click += new EventHandler(tbStart_Click);
+            tbStop.Click += new EventHandler(tbService_Click);
             this.toolBar1.Controls.Add(tbStop);
         }
 
@@ -138,7 +138,6 @@ namespace TelraLin.Views
         public ListView GO()
         {
             // The list returned is the one that shows the services; each call starts it afresh.
-            ListView lst = listView1;
             listView1.Clear();
             listView1.View = System.Windows.Forms.View.Details;
             listView1.Columns.Add("Name", 175, HorizontalAlignment.Left);
@@ -167,7 +166,7 @@ namespace TelraLin.Views
             /**
             * Connect to the machine.
             **/
-            if(ComputerName_.ToUpper() != Dns.GetHostByName("LocalHost").HostName.ToString().ToUpper())
+            if(ComputerName_.ToUpper() != Dns.GetHostByName("LocalHost").HostName.ToUpper())
             {
                 try
                 {        
@@ -177,7 +176,7 @@ namespace TelraLin.Views
                 {
                     MessageBox.Show(this, "Cannot connect to remote machine for the following reason:\n" + 
                             e.Message, "Connection Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    return lst;
+                    return listView1;
                 }
             }
             // Only these properties are fetched; any other property read from the results is not
@@ -214,7 +213,7 @@ namespace TelraLin.Views
 
                 listView1.Items.Add(item);
             }
-            return lst;
+            return listView1;
         }
 
         private void listView1_MouseUp(object sender, MouseEventArgs e)
@@ -258,7 +257,7 @@ namespace TelraLin.Views
             }
         }
 
-        private void tbStart_Click(object sender, System.EventArgs e)
+        private void tbService_Click(object sender, System.EventArgs e)
         {
             // Acts on the selected service through GO's scope, then reads its status again.
             ListViewItem item = listView1.SelectedItems[0];
