@@ -24,7 +24,7 @@ namespace explib
         private string password_ = "YOUR_PASSWORD";
         private string Path_;
 
-        private System.Windows.Forms.TextBox cmbBox = new TextBox();
+        private System.Windows.Forms.TextBox txtFilter = new TextBox();
         private StatusBarPanel progpanel = new StatusBarPanel();
         private ProgressBar pg = new ProgressBar();
         private ArrayList ColumnHeads = new ArrayList();
@@ -256,7 +256,7 @@ namespace explib
             statusBar1.Text = "Ready!";
 
             /*Initialize Events*/
-            IntializeEvents();
+            InitializeEvents();
 
             /*Initialize the toolbar and options controls */
             InitializeToolBar();
@@ -277,7 +277,7 @@ namespace explib
             t.SelectedImageIndex = 1;
             treeLocation.Nodes.Add(t);
             AddKids(de, t);
-            TreeNode tn = new TreeNode();
+            TreeNode tn;
             if (Path_ != null)
             {
                 tn = this.FindTreeNode(this.treeLocation, Path_);            
@@ -329,14 +329,14 @@ namespace explib
         /// <summary>
         /// Initializes events used on the form
         /// </summary>
-        private void IntializeEvents()
+        private void InitializeEvents()
         {
             treeLocation.AfterCheck += new TreeViewEventHandler(this.treeLocation_AfterCheck);
             tlbrAction.Resize += new EventHandler(this.tlbrAction_Resize);
             this.Resize += new EventHandler(this.Export_Resize);
             this.Closing += new CancelEventHandler(this.Export_Closing);
             lstObjects.ItemCheck += new ItemCheckEventHandler(this.lstObjects_ItemCheck);
-            cmbBox.TextChanged += new EventHandler(this.cmbBox_TextChanged);
+            txtFilter.TextChanged += new EventHandler(this.txtFilter_TextChanged);
         }
 
         /// <summary>
@@ -394,13 +394,13 @@ namespace explib
             tlbrAction.Buttons.Add(tlbOptions);
 
             //setup filter textbox
-            cmbBox.Name = "cmbBox";
-            cmbBox.Cursor = Cursors.Hand;
-            cmbBox.Size = new System.Drawing.Size(255, 25);
+            txtFilter.Name = "txtFilter";
+            txtFilter.Cursor = Cursors.Hand;
+            txtFilter.Size = new System.Drawing.Size(255, 25);
             // Initial place of the filter box inside the toolbar, vertically centred around a
             // 20-pixel height.
-            cmbBox.Location = new Point(425, tlbrAction.Height / 2 - 10);
-            tlbrAction.Controls.Add(cmbBox);//add it to the toolbar
+            txtFilter.Location = new Point(425, tlbrAction.Height / 2 - 10);
+            tlbrAction.Controls.Add(txtFilter);//add it to the toolbar
         }
 
         /// <summary>
@@ -504,20 +504,15 @@ namespace explib
             //create child nodes from the founds nodes
             foreach (SearchResult result in results)
             {
-                DirectoryEntry nChild = new DirectoryEntry();
-                nChild.Username=username_;
-                nChild.Password=password_;
-                // The entry built above is replaced by the one from the search result. The
-                // username and password set on it do not carry over.
-                nChild = result.GetDirectoryEntry();
+                DirectoryEntry nChild = result.GetDirectoryEntry();
         
                 //add created node to parent
                 TreeNode child = new TreeNode();
-                child.Tag = nChild.Path.ToString();
+                child.Tag = nChild.Path;
                 // Requires every returned object to have a "name" value. A missing value throws on
                 // ToString.
                 child.Text = nChild.Properties["name"].Value.ToString();
-                switch (nChild.SchemaClassName.ToString())
+                switch (nChild.SchemaClassName)
                 {
                     case "container":
                         child.ImageIndex = 0;
@@ -547,11 +542,7 @@ namespace explib
                 tn.Nodes.Add(child);
                 
                 //do supernodes
-                TreeNode super = new TreeNode();
-                super = child;
-                // child and super are the same node, so the recursion adds grandchildren under the
-                // node just created.
-                AddKids(nChild, super);
+                AddKids(nChild, child);
             }
         }
 
@@ -595,7 +586,7 @@ namespace explib
             if (tlbrAction.Size.Width > 700)
             {
                 //set the location of the combobox
-                cmbBox.Location = new Point(tlbrAction.Width - 276, tlbrAction.Height / 2 - 10);
+                txtFilter.Location = new Point(tlbrAction.Width - 276, tlbrAction.Height / 2 - 10);
             }
         }
 
@@ -624,7 +615,7 @@ namespace explib
             treeLocation.EndUpdate();
         }
 
-        private void cmbBox_TextChanged(object sender, EventArgs e)
+        private void txtFilter_TextChanged(object sender, EventArgs e)
         {
             // textTyped is false while lstObjects_ItemCheck writes the filter itself. That stops
             // the textbox change from unchecking the item being clicked.
@@ -637,7 +628,7 @@ namespace explib
                     // not rebuild the filter for those changes.
                     mouseClicked = false;
                     // Typing any text selects only "Custom". Clearing the box unchecks every item.
-                    if (lstItem.Tag.ToString() == "custom" && cmbBox.Text.Length >= 1)
+                    if (lstItem.Tag.ToString() == "custom" && txtFilter.Text.Length >= 1)
                         lstItem.Checked = true;
                     else
                         lstItem.Checked = false;
@@ -667,14 +658,14 @@ namespace explib
                         // CurrentValue is the state before the click, so "UNCHECKED" means All is
                         // being checked.
                         if (e.CurrentValue.ToString().ToUpper() == "UNCHECKED")
-                            cmbBox.Text = "(objectCategory=*)";
+                            txtFilter.Text = "(objectCategory=*)";
                         else
-                            cmbBox.Text = "";
+                            txtFilter.Text = "";
                         break;
                     case "custom":
                         //set the filter to a starting character
                         allOver = true;
-                        cmbBox.Text = "";
+                        txtFilter.Text = "";
                         break;
                     default:
                         //normal sequence
@@ -718,7 +709,7 @@ namespace explib
                     {
                         // Users are matched on person plus user, because computers also have
                         // objectClass user.
-                        filterString += string.Format("(&(objectCategory=person)(objectClass=user))", lstItem.Tag.ToString());
+                        filterString += "(&(objectCategory=person)(objectClass=user))";
                         checkeditems++;
                     }
                 }
@@ -727,7 +718,7 @@ namespace explib
                 if (!lstObjects.Items[e.Index].Checked && lstObjects.Items[e.Index].Tag.ToString() != "user")//if checkbox is being unchecked remove it from the string
                     filterString += string.Format("(objectCategory={0})", lstObjects.Items[e.Index].Tag.ToString());
                 else if(!lstObjects.Items[e.Index].Checked && lstObjects.Items[e.Index].Tag.ToString() == "user")
-                    filterString += string.Format("(&(objectCategory=person)(objectClass=user))");
+                    filterString += "(&(objectCategory=person)(objectClass=user))";
 				
                 //wrap in an or clause if any items are checked
                 if (checkeditems > 0)
@@ -737,8 +728,8 @@ namespace explib
                 textTyped = false;
                 // Clearing first makes TextChanged fire even when the new filter equals the old
                 // text.
-                cmbBox.Text = "";
-                cmbBox.Text = filterString;
+                txtFilter.Text = "";
+                txtFilter.Text = filterString;
                 textTyped = false;
             }
             textTyped = true;
@@ -753,7 +744,7 @@ namespace explib
             //first lets always make sure something is checked in the object list:
             int checkedObjects = 0;
             foreach (ListViewItem lstItem in lstObjects.Items)
-                if (lstItem.Checked) { checkedObjects++; };//if item checked, add one to the checkedObjects variable
+                if (lstItem.Checked) { checkedObjects++; }//if item checked, add one to the checkedObjects variable
             // Options can open with nothing selected. Preview and Export need at least one object
             // type.
             if (checkedObjects == 0 && e.Button.Tag.ToString() != "edit")
@@ -770,8 +761,8 @@ namespace explib
                 pg.Location = new System.Drawing.Point(statusBar1.Width - 230, statusBar1.Height / 2 - 6);
                 statusBar1.Controls.Add(pg);
                 // Captures the filter before the preview runs. DataToExport still reads
-                // cmbBox.Text itself.
-                currentFilterString = cmbBox.Text.ToString();
+                // txtFilter.Text itself.
+                currentFilterString = txtFilter.Text;
                 // Preview and export run on the UI thread, which owns the form they fill.
                 PreviewExport();
                 return;
@@ -906,7 +897,7 @@ namespace explib
                 lstPreview.Columns.Clear();
                 lstPreview.Items.Clear();
                 foreach (DataColumn dc in returnDataSet.Tables[0].Columns)
-                    lstPreview.Columns.Add(dc.ColumnName.ToString(), 150, HorizontalAlignment.Left);
+                    lstPreview.Columns.Add(dc.ColumnName, 150, HorizontalAlignment.Left);
                 foreach (DataRow dr in returnDataSet.Tables[0].Rows)
                 {
                     ListViewItem dritem = new ListViewItem();
@@ -917,12 +908,12 @@ namespace explib
                     {
                         if (j == 0)
                         {
-                            dritem.Text = dr[dc.ColumnName.ToString()].ToString();
+                            dritem.Text = dr[dc.ColumnName].ToString();
                             j++;
                         }
                         else
                         {
-                            dritem.SubItems.Add(dr[dc.ColumnName.ToString()].ToString());
+                            dritem.SubItems.Add(dr[dc.ColumnName].ToString());
                                                     }
                     }
                     lstPreview.Items.Add(dritem);
@@ -988,10 +979,10 @@ namespace explib
                                 i++;
                                 // Values containing a comma or a quote are quoted, with embedded
                                 // quotes doubled, in both file types.
-                                if (dr3[dc3.ColumnName.ToString()].ToString().IndexOfAny(",\"".ToCharArray()) >= 0)
-                                    ExportFile.Write("\"" + dr3[dc3.ColumnName.ToString()].ToString().Replace("\"", "\"\"") + "\"");
+                                if (dr3[dc3.ColumnName].ToString().IndexOfAny(",\"".ToCharArray()) >= 0)
+                                    ExportFile.Write("\"" + dr3[dc3.ColumnName].ToString().Replace("\"", "\"\"") + "\"");
                                 else
-                                    ExportFile.Write(dr3[dc3.ColumnName.ToString()].ToString());
+                                    ExportFile.Write(dr3[dc3.ColumnName].ToString());
                                 // No separator after the last column. Tab files always get one tab
                                 // between columns.
                                 if (i < returnDataSet.Tables[0].Columns.Count)
@@ -1058,7 +1049,7 @@ namespace explib
         /// </summary>
         private bool DataToExport()
         {
-            // Reads cmbBox and the tree and writes to the status bar and progress bar directly.
+            // Reads txtFilter and the tree and writes to the status bar and progress bar directly.
             threadsRunning = true;
             bool returnValue = false;//false default
             returnDataSet = new DataSet();
@@ -1107,7 +1098,7 @@ namespace explib
             }
 
             //get the paths of checked nodes
-            ArrayList alparent = new ArrayList();
+            ArrayList alparent;
             try
             {
                 alparent = ReturnCheckedNodes(); //returns a list of checked trees
@@ -1147,7 +1138,7 @@ namespace explib
                 ds.SearchRoot = de;
                 // The filter is read from the textbox at search time, not from
                 // currentFilterString.
-                ds.Filter = cmbBox.Text.ToString();
+                ds.Filter = txtFilter.Text;
                 // OneLevel searches only the direct children of each checked container. Deeper
                 // objects appear only when their own containers are checked.
                 ds.SearchScope = SearchScope.OneLevel;
@@ -1168,7 +1159,7 @@ namespace explib
                 foreach (SearchResult sr in src)
                 {
                     //start by binding the current resultset to a new directory entry
-                    DirectoryEntry returnentry = new DirectoryEntry();
+                    DirectoryEntry returnentry;
                     try
                     {
                         returnentry = sr.GetDirectoryEntry();
@@ -1179,7 +1170,7 @@ namespace explib
                         MessageBox.Show(this, "Failed while trying to retrieve object from the directory server.\n" + ex.Message, "Directory Failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         dialogOpen = false;
                         threadsRunning = false;
-                        return returnValue; ;
+                        return returnValue;
                     }
                     
                     //go ahead and build a datatable row
@@ -1250,9 +1241,7 @@ namespace explib
                 case "objectGuid":
                     // objectGuid arrives as a 16-byte array; any other length makes the Guid
                     // constructor throw.
-                    objValue = new System.Guid((byte[])objValue);
-                    Guid gValue = (Guid)objValue;
-                    value = gValue.ToString();
+                    value = new System.Guid((byte[])objValue).ToString();
                     break;
                 case "accountExpires":
                     ActiveDs.IADsLargeInteger ExpirationDate = (ActiveDs.IADsLargeInteger)objValue;
@@ -1298,11 +1287,9 @@ namespace explib
                     // objectClass is multi-valued, so each value is joined with a trailing ';'.
                     // Example: {"top","person"} gives "top;person;".
                     object[] objectClassValues = (object[])objValue;
-                    int i = 0;
                     foreach (object o in objectClassValues)
                     {
-                        if (i < objectClassValues.Length)
-                            value = value + (string)o + ";";
+                        value = value + (string)o + ";";
                     }
                     break;
                 case "primaryGroupID":

@@ -87,13 +87,13 @@ namespace TelraLin.Tests
 			using (Export exp = Open())
 			{
 				Select(exp, "user", "group");
-				Assert.Equal("(|(&(objectCategory=person)(objectClass=user))(objectCategory=group))", Get(exp, "cmbBox").Text);
+				Assert.Equal("(|(&(objectCategory=person)(objectClass=user))(objectCategory=group))", Get(exp, "txtFilter").Text);
 				// Unchecking a kind takes it out of the filter.
 				foreach (ListViewItem item in ((ListView)Get(exp, "lstObjects")).Items)
 					if (item.Tag.ToString() == "group") item.Checked = false;
-				Assert.Equal("(|(&(objectCategory=person)(objectClass=user)))", Get(exp, "cmbBox").Text);
+				Assert.Equal("(|(&(objectCategory=person)(objectClass=user)))", Get(exp, "txtFilter").Text);
 				Select(exp, "all");
-				Assert.Equal("(objectCategory=*)", Get(exp, "cmbBox").Text);
+				Assert.Equal("(objectCategory=*)", Get(exp, "txtFilter").Text);
 				int n = 0;
 				foreach (ListViewItem item in ((ListView)Get(exp, "lstObjects")).Items)
 					if (item.Checked) n++;
