@@ -66,16 +66,14 @@ namespace TelraLin.ImgLib
         }
         #endregion
         #region ImageIndex
-        public static int ImageIndex(string type, ImageList nl)
+        public static int ImageIndex(string type, ImageList images)
         {
             int imageNumber = -1;
-            Assembly assembly = Assembly.GetExecutingAssembly();
-            assembly.GetManifestResourceNames();
             // An exact, case-sensitive match on the full resource name; the class name must match
             // the icon file name's casing.
             for (int i = 0; i < strFilenames.Length; i++) 
             {
-                if (strFilenames[i].ToString() == "TelraLin.ImgLib." + type + ".ico") 
+                if (strFilenames[i] == "TelraLin.ImgLib." + type + ".ico") 
                 {
                     imageNumber = i;
                 }
@@ -127,7 +125,7 @@ namespace TelraLin.ImgLib
             {
                 for (int i = 0; i < strFilenames.Length; i++) 
                 {
-                    if (strFilenames[i].ToString() == "TelraLin.ImgLib.scrap.ico") 
+                    if (strFilenames[i] == "TelraLin.ImgLib.scrap.ico") 
                     {
                         imageNumber = i;
                     }

@@ -512,7 +512,7 @@ namespace userlib
 									// treats "$" in the replacement as a group reference; "ab$"
 									// would otherwise not come through literally. The match
 									// ignores case, so "%username%" is replaced too.
-									user.Properties[pair.FieldName].Value = System.Text.RegularExpressions.Regex.Replace(pair.Value.ToString(), "%USERNAME%",
+									user.Properties[pair.FieldName].Value = System.Text.RegularExpressions.Regex.Replace(pair.Value, "%USERNAME%",
 										user.Properties["sAMAccountName"].Value.ToString().Replace("$", "$$"),
 										System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 								} else {

@@ -208,8 +208,7 @@ namespace userlib
 				{
 					foreach(string s in cols)
 					{
-						string nor = s.Replace("\"","");
-						this.lstCols.Items.Add(nor);
+						this.lstCols.Items.Add(s.Replace("\"",""));
 					}
 				}
 				else
@@ -251,9 +250,9 @@ namespace userlib
 				conn.Close();
 				if(sch.Rows.Count != 0 )
 				{
-					foreach(DataRow r1 in sch.Rows)
+					foreach(DataRow row in sch.Rows)
 					{
-						this.lstCols.Items.Add(r1["COLUMN_NAME"].ToString());
+						this.lstCols.Items.Add(row["COLUMN_NAME"].ToString());
 					}
 				}
 				else
@@ -321,7 +320,7 @@ namespace userlib
 					// The adapter names its first filled table "Table" by default.
 					foreach(DataRow r in ds.Tables["Table"].Rows)
 					{
-						rArray.Add(r[(this.lstCols.SelectedItem.ToString())].ToString());
+						rArray.Add(r[this.lstCols.SelectedItem.ToString()].ToString());
 
 					}
 					return rArray;
