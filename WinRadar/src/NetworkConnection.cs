@@ -25,7 +25,8 @@ namespace WinRadar
 		}
 
 		/// <summary>
-		/// quiet suppresses every message box and, through _promptAndConnect, also the credential prompt.
+		/// quiet suppresses every message box and, through _promptAndConnect, also the credential
+		/// prompt.
 		/// </summary>
 		public bool VerifyConnection(string mName, string sName, string dName, ref ManagementScope remoteScope, Form parentForm, bool quiet){
 			return _verifyConnection(mName, sName, dName, ref remoteScope, parentForm, quiet);
